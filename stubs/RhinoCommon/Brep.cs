@@ -1,0 +1,144 @@
+// Stand-in for Rhino's RhinoCommon, written for these plug-ins: Brep as a list of planar faces (each a closed
+// Polyline), the Box and Cylinder values that make them, and LoftType.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Rhino.Geometry
+{
+    public enum LoftType
+    {
+        Normal,
+        Loose,
+        Tight,
+        Straight,
+        Uniform
+    }
+
+    public class Brep
+    {
+        public List<Polyline> Faces { get; } = new List<Polyline>();
+
+        public Brep DuplicateBrep()
+        {
+            Brep b = new Brep();
+            b.Faces.AddRange(Faces.Select(f => f.Duplicate()));
+            return b;
+        }
+
+        public bool Transform(Transform xform)
+        {
+            foreach (Polyline f in Faces) f.Transform(xform);
+            return true;
+        }
+
+        public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Faces.SelectMany(f => f));
+
+        // One face per closed curve whose points lie in one plane within the document's tolerance.
+        public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops)
+        {
+            double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+            List<Brep> breps = new List<Brep>();
+            foreach (Curve c in inputLoops)
+            {
+                Plane plane;
+                if (c == null || !c.IsClosed || Plane.FitPlaneToPoints(c.Points, out plane) != PlaneFitResult.Success) continue;
+                if (c.Points.Any(p => Math.Abs(Vector3d.Multiply(p - plane.Origin, plane.Normal)) > tol)) continue;
+                breps.Add(FromFaces(c.Points.Duplicate()));
+            }
+            return breps.ToArray();
+        }
+
+        // One brep of quads between matching points of consecutive curves (and the last and first when closed).
+        public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed)
+        {
+            List<Polyline> sections = curves.Select(c => c.Points).ToList();
+            if (closed && sections.Count > 2) sections.Add(sections[0]);
+            Brep brep = new Brep();
+            for (int i = 0; i + 1 < sections.Count; i++)
+            {
+                Polyline a = sections[i], b = sections[i + 1];
+                for (int k = 0; k + 1 < Math.Min(a.Count, b.Count); k++)
+                    brep.Faces.Add(new Polyline(new[] { a[k], a[k + 1], b[k + 1], b[k], a[k] }));
+            }
+            return brep.Faces.Count == 0 ? new Brep[0] : new[] { brep };
+        }
+
+        public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)
+        {
+            Brep brep = new Brep();
+            foreach (Brep b in brepsToJoin) brep.Faces.AddRange(b.Faces.Select(f => f.Duplicate()));
+            return new[] { brep };
+        }
+
+        internal static Brep FromFaces(params Polyline[] faces)
+        {
+            Brep b = new Brep();
+            b.Faces.AddRange(faces);
+            return b;
+        }
+    }
+
+    public struct Box
+    {
+        public Plane Plane { get; }
+        public Interval X { get; }
+        public Interval Y { get; }
+        public Interval Z { get; }
+
+        public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize)
+        {
+            Plane = basePlane;
+            X = xSize;
+            Y = ySize;
+            Z = zSize;
+        }
+
+        // The six faces, each running counterclockwise seen from outside.
+        public Brep ToBrep()
+        {
+            Box box = this;
+            Func<int, int, int, Point3d> c = (i, j, k) => box.Plane.PointAt(box.X[i], box.Y[j], box.Z[k]);
+            Func<Point3d, Point3d, Point3d, Point3d, Polyline> quad = (a, b, d, e) => new Polyline(new[] { a, b, d, e, a });
+            return Brep.FromFaces(
+                quad(c(0, 0, 0), c(0, 1, 0), c(1, 1, 0), c(1, 0, 0)),
+                quad(c(0, 0, 1), c(1, 0, 1), c(1, 1, 1), c(0, 1, 1)),
+                quad(c(0, 0, 0), c(1, 0, 0), c(1, 0, 1), c(0, 0, 1)),
+                quad(c(0, 1, 0), c(0, 1, 1), c(1, 1, 1), c(1, 1, 0)),
+                quad(c(0, 0, 0), c(0, 0, 1), c(0, 1, 1), c(0, 1, 0)),
+                quad(c(1, 0, 0), c(1, 1, 0), c(1, 1, 1), c(1, 0, 1)));
+        }
+    }
+
+    public struct Cylinder
+    {
+        public Circle BaseCircle { get; }
+        public double Height { get; }
+
+        public Cylinder(Circle baseCircle, double height)
+        {
+            BaseCircle = baseCircle;
+            Height = height;
+        }
+
+        // The side faces of a 32-sided prism from the circle (first corner at t = 0) along its normal by Height,
+        // and the caps asked for.
+        public Brep ToBrep(bool capBottom, bool capTop)
+        {
+            const int sides = 32;
+            Polyline bottom = new Polyline(), top = new Polyline();
+            for (int k = 0; k <= sides; k++)
+            {
+                Point3d p = BaseCircle.PointAt(2 * Math.PI * (k % sides) / sides);
+                bottom.Add(p);
+                top.Add(p + BaseCircle.Plane.Normal * Height);
+            }
+            Brep brep = new Brep();
+            for (int k = 0; k < sides; k++)
+                brep.Faces.Add(new Polyline(new[] { bottom[k], bottom[k + 1], top[k + 1], top[k], bottom[k] }));
+            if (capBottom) brep.Faces.Add(bottom);
+            if (capTop) brep.Faces.Add(top);
+            return brep;
+        }
+    }
+}
