@@ -7,7 +7,7 @@ using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 using Rhino;
 using Rhino.DocObjects;
-using static PlateTools;
+using static LanvaRio.PlateTools;
 
 namespace LanvaRio
 {
