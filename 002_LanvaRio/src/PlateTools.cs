@@ -391,7 +391,7 @@ namespace LanvaRio
                     else if (cd > ab && cd > bc && cd > da)
                         p = new Plane(C, D, B);
                     else if (da > ab && da > bc && da > cd)
-                        p = new Plane(D, C, A);
+                        p = new Plane(D, A, C);
                     else
                         p = new Plane(A, B, D);
                 }
@@ -1398,7 +1398,7 @@ namespace LanvaRio
                     s = Math.Min(t_AB, Math.Min(t_BC, Math.Min(t_CD, t_DA)));
                     if (t_BC > t_AB && t_BC > t_CD && t_BC > t_DA) pl_tmp = new Plane(pliB, pliC, pliA);
                     else if (t_CD > t_AB && t_CD > t_BC && t_CD > t_DA) pl_tmp = new Plane(pliC, pliD, pliB);
-                    else if (t_DA > t_AB && t_DA > t_BC && t_DA > t_CD) pl_tmp = new Plane(pliD, pliC, pliA);
+                    else if (t_DA > t_AB && t_DA > t_BC && t_DA > t_CD) pl_tmp = new Plane(pliD, pliA, pliC);
                     else
                         pl_tmp = new Plane(pliA, pliB, pliD);
                 }
