@@ -71,10 +71,9 @@ namespace DORLATO
                 int line = 0;
                 if(pos >= 0)
                 {
-                    // Equivalent to pos * lines.Length. With 10 lines, pos 0.5 gives line 5. pos
-                    // 1.0 gives 10, which is past the last index, so nothing is drawn. A negative
-                    // pos leaves line at 0.
-                    double f = pos / (1.0 / lines.Length);
+                    // With 10 lines, pos 0.5 gives line 5. pos 1.0 gives 10, which is past the
+                    // last index, so nothing is drawn. A negative pos leaves line at 0.
+                    double f = pos * lines.Length;
                     line = (int)f;
                 }
                

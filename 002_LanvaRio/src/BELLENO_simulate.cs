@@ -61,10 +61,10 @@ namespace LanvaRio
 
                 if (pos >= 0)
                 {
-                    // Maps pos in [0,1) onto a line number: with 200 lines, pos 0.25 gives 0.25 /
-                    // 0.005 = 50. pos 1.0 lands one past the end and draws nothing; a negative pos
+                    // Maps pos in [0,1) onto a line number: with 200 lines, pos 0.25 gives 0.25 *
+                    // 200 = 50. pos 1.0 lands one past the end and draws nothing; a negative pos
                     // keeps line 0.
-                    double line = pos / (1.0f / lines.Length);
+                    double line = pos * lines.Length;
                     index = (int)line;
                 }
                 
