@@ -122,7 +122,7 @@ namespace LanvaRio
 
                         if (pt.IsValid)
                         {
-                            if (l == 0)
+                            if (pl.Count == 0)
                             {
                                 pl.Add(pt);
                                 prev = pt;
