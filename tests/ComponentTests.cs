@@ -6,14 +6,13 @@ using Grasshopper.Kernel;
 using LanvaRio;
 using Rhino.Geometry;
 using Xunit;
+using static PluginTests.Solver;
 
 namespace PluginTests
 {
     // Jobs 1 to 15 of jobs.md, each solved as the host does, then the rules and error paths they rest on.
     public class ComponentTests
     {
-        static readonly PlaneSurface Sheet = new PlaneSurface(Plane.WorldXY, new Interval(0, 100), new Interval(0, 50));
-
         static string P(Point3d p)
         {
             return string.Join(",", new[] { p.X, p.Y, p.Z }.Select(v => (Math.Round(v, 2) + 0.0).ToString(CultureInfo.InvariantCulture)));
@@ -25,15 +24,9 @@ namespace PluginTests
             return P(b.Min) + " " + P(b.Max);
         }
 
-        static Polyline Pl(object curve)
-        {
-            ((Curve)curve).TryGetPolyline(out Polyline pl);
-            return pl;
-        }
-
         static PolylineCurve Poly(params double[] xyz)
         {
-            return new PolylineCurve(Enumerable.Range(0, xyz.Length / 3).Select(i => new Point3d(xyz[3 * i], xyz[3 * i + 1], xyz[3 * i + 2])));
+            return new PolylineCurve(Solver.Pts(xyz));
         }
 
         // The closed outline through the x,y pairs at height z.

@@ -6,6 +6,7 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using LanvaRio;
 using Xunit;
+using static PluginTests.Solver;
 
 namespace PluginTests
 {
@@ -19,8 +20,6 @@ namespace PluginTests
     [Collection("PlateTools document")]
     public class PlateToolsTests
     {
-        static readonly PlaneSurface Sheet = new PlaneSurface(Plane.WorldXY, new Interval(0, 100), new Interval(0, 50));
-
         static readonly PointComparer Same = new PointComparer();
 
         class PointComparer : IEqualityComparer<Point3d>
@@ -31,14 +30,10 @@ namespace PluginTests
 
         static void Near(double x, double y, double z, Point3d p) => Assert.True(Same.Equals(p, new Point3d(x, y, z)), x + "," + y + "," + z + " <> " + p);
 
-        static IEnumerable<Point3d> Pts(params double[] xyz) => Enumerable.Range(0, xyz.Length / 3).Select(i => new Point3d(xyz[3 * i], xyz[3 * i + 1], xyz[3 * i + 2]));
-
         // Whether the points x,y,z,... are all among the points, or on the plane.
         static bool Has(IEnumerable<Point3d> points, params double[] xyz) => Pts(xyz).All(q => points.Contains(q, Same));
 
         static bool On(Plane plane, params double[] xyz) => Pts(xyz).All(q => Math.Abs(Vector3d.Multiply(q - plane.Origin, plane.Normal)) < 1e-6);
-
-        static Polyline Pl(Curve curve) => curve.TryGetPolyline(out Polyline pl) ? pl : null;
 
         static Polyline Rect(double x0, double y0, double x1, double y1, double z) => new Polyline(Pts(x0, y0, z, x1, y0, z, x1, y1, z, x0, y1, z, x0, y0, z));
 
