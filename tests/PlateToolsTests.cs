@@ -192,9 +192,14 @@ namespace PluginTests
                 Assert.Equal(6, b.Faces.Count);
                 Near(100, 40, 10, b.GetBoundingBox(true).Max);
             }
-            // With the slot: besides the four outer sides, four slot walls from z 0 to 10.
+            // With the slot: two caps with the slot open (4000 less 200), the four outer sides and four slot walls.
             plate.CreatePlateBrepSlots();
-            List<Polyline> walls = Assert.Single(plate.brep).Faces.Where(f => f.Any(q => q.Z == 0) && f.Any(q => q.Z == 10)).ToList();
+            Brep slotted = Assert.Single(plate.brep);
+            Assert.Equal(10, slotted.Faces.Count);
+            List<Polyline> caps = slotted.Faces.Where(f => f.All(q => q.Z == f[0].Z)).ToList();
+            Assert.Equal(2, caps.Count);
+            Assert.All(caps, f => Assert.Equal(3800, Math.Abs(f.GetSegments().Sum(s => s.From.X * s.To.Y - s.To.X * s.From.Y)) / 2, 6));
+            List<Polyline> walls = slotted.Faces.Where(f => f.Any(q => q.Z == 0) && f.Any(q => q.Z == 10)).ToList();
             Assert.Equal(8, walls.Count);
             Assert.Equal(4, walls.Count(f => f.All(q => q.X >= 40 && q.X <= 60 && q.Y >= 15 && q.Y <= 25)));
 

@@ -34,19 +34,59 @@ namespace Rhino.Geometry
 
         public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Faces.SelectMany(f => f));
 
-        // One face per closed curve whose points lie in one plane within the document's tolerance.
+        // One face per closed curve whose points lie in one plane within the document's tolerance; a curve that lies
+        // inside another curve of the same plane is not a face but that face's hole.
         public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops)
         {
             double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
-            List<Brep> breps = new List<Brep>();
+            List<Polyline> loops = new List<Polyline>();
+            List<Plane> planes = new List<Plane>();
             foreach (Curve c in inputLoops)
             {
                 Plane plane;
                 if (c == null || !c.IsClosed || Plane.FitPlaneToPoints(c.Points, out plane) != PlaneFitResult.Success) continue;
                 if (c.Points.Any(p => Math.Abs(Vector3d.Multiply(p - plane.Origin, plane.Normal)) > tol)) continue;
-                breps.Add(FromFaces(c.Points.Duplicate()));
+                loops.Add(c.Points.Duplicate());
+                planes.Add(plane);
+            }
+            List<Brep> breps = new List<Brep>();
+            for (int i = 0; i < loops.Count; i++)
+            {
+                if (Enumerable.Range(0, loops.Count).Any(j => j != i && Inside(loops[i], loops[j], planes[j], tol))) continue;
+                Polyline face = loops[i];
+                for (int j = 0; j < loops.Count; j++)
+                    if (j != i && Inside(loops[j], loops[i], planes[i], tol)) face = Bridge(face, loops[j], planes[i]);
+                breps.Add(FromFaces(face));
             }
             return breps.ToArray();
+        }
+
+        // Every point of inner lies in the plane of outer and inside outer (an odd count of crossings along the plane's X).
+        private static bool Inside(Polyline inner, Polyline outer, Plane plane, double tol)
+        {
+            Func<Point3d, double> x = p => Vector3d.Multiply(p - plane.Origin, plane.XAxis);
+            Func<Point3d, double> y = p => Vector3d.Multiply(p - plane.Origin, plane.YAxis);
+            foreach (Point3d p in inner)
+            {
+                if (Math.Abs(Vector3d.Multiply(p - plane.Origin, plane.Normal)) > tol) return false;
+                int crossings = outer.GetSegments().Count(s => (y(s.From) > y(p)) != (y(s.To) > y(p))
+                    && x(p) < x(s.From) + (y(p) - y(s.From)) * (x(s.To) - x(s.From)) / (y(s.To) - y(s.From)));
+                if (crossings % 2 == 0) return false;
+            }
+            return true;
+        }
+
+        // The outline with the hole cut in: a bridge from an outer corner to the hole's nearest corner, round the hole
+        // the other way, and back along the bridge.
+        private static Polyline Bridge(Polyline outline, Polyline hole, Plane plane)
+        {
+            int i = 0, k = 0;
+            for (int a = 0; a + 1 < outline.Count; a++)
+                for (int b = 0; b + 1 < hole.Count; b++)
+                    if (outline[a].DistanceTo(hole[b]) < outline[i].DistanceTo(hole[k])) { i = a; k = b; }
+            List<Point3d> round = hole.Skip(k).Concat(hole.Skip(1).Take(k)).ToList();
+            if (new PolylineCurve(hole).ClosedCurveOrientation(plane) == new PolylineCurve(outline).ClosedCurveOrientation(plane)) round.Reverse();
+            return new Polyline(outline.Take(i + 1).Concat(round).Concat(outline.Skip(i)));
         }
 
         // One brep of quads between matching points of consecutive curves (and the last and first when closed).
