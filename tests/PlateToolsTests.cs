@@ -66,7 +66,7 @@ namespace PluginTests
             // t 0.25 of 25-unit cells: inner corners shift 6.25, alternating by row; x 0 and 100 stay.
             Mesh sheared = PlateTools.MeshFromSrf(Sheet, 4, 2, 0.25);
             Assert.Equal(15, sheared.Vertices.Count);
-            Assert.Equal(8, sheared.Faces.Count(f => f.IsQuad));
+            Assert.Equal(8, FacesOf(sheared).Count(f => f.IsQuad));
             double[] rows = { 0, 18.75, 56.25, 68.75, 100, 0, 31.25, 43.75, 81.25, 100, 0, 18.75, 56.25, 68.75, 100 };
             Assert.All(Enumerable.Range(0, 15), i => Assert.True(Has(sheared.Vertices.ToPoint3dArray(), rows[i], 25 * (i / 5), 0)));
             // Quad and Miura: the plain grid, each face running around its cell (normal +Z).
@@ -90,7 +90,7 @@ namespace PluginTests
             Assert.True(Has(Pl(quads[0]), 0, 0, 0, 50, 0, 0, 25, 50.0 / 6, 0, 25, 0, 0));
 
             // Quad grid 4 x 5, Vdiv 5: two stacked cells per hexagon, every other column shifted by a cell.
-            int before = RhinoDoc.ActiveDoc.Objects.Count;
+            int before = RhinoDoc.ActiveDoc.Objects.Count();
             List<PolylineCurve> hexagons = PlateTools.HalfShiftedHexagons(PlateTools.QMeshFromSrf(Sheet, 4, 5), 5, true);
             Assert.Equal(8, hexagons.Count);
             Assert.All(hexagons, c => Assert.True(c.IsClosed && Pl(c).Count == 7));
@@ -111,8 +111,8 @@ namespace PluginTests
             // Four fan triangles per cell; welded: 16 grid corners and 9 fan centres.
             Assert.Equal(36, mesh.Faces.Count);
             Assert.Equal(25, mesh.Vertices.Count);
-            Assert.Equal(9, mesh.Ngons.Count);
             List<MeshNgon> ngons = mesh.GetNgonAndFacesEnumerable().ToList();
+            Assert.Equal(9, ngons.Count);
             for (int k = 0; k < 9; k++)
             {
                 Assert.Equal(Enumerable.Range(4 * k, 4).Select(f => (uint)f), ngons[k].FaceIndexList());
@@ -121,9 +121,9 @@ namespace PluginTests
             // One cell: four triangles, each from a corner to the next and the one centre vertex.
             Mesh fan = PlateToolsR6.MeshFromPolyline(cells[4]);
             Assert.Equal(5, fan.Vertices.Count);
-            Assert.Equal(cells[4].Take(4), fan.Faces.Select(f => (Point3d)fan.Vertices[f.A]), Same);
-            Assert.Equal(cells[4].Skip(1), fan.Faces.Select(f => (Point3d)fan.Vertices[f.B]), Same);
-            Assert.Single(fan.Faces.Select(f => f.C).Distinct());
+            Assert.Equal(cells[4].Take(4), FacesOf(fan).Select(f => (Point3d)fan.Vertices[f.A]), Same);
+            Assert.Equal(cells[4].Skip(1), FacesOf(fan).Select(f => (Point3d)fan.Vertices[f.B]), Same);
+            Assert.Single(FacesOf(fan).Select(f => f.C).Distinct());
         }
 
         [Fact]
@@ -206,7 +206,7 @@ namespace PluginTests
             // Laid flat at x 500, turned: plate x along world y, plate y along -x.
             Plane target = new Plane(new Point3d(500, 0, 0), new Vector3d(0, 1, 0), new Vector3d(-1, 0, 0));
             ObjectAttributes att = new ObjectAttributes();
-            int before = RhinoDoc.ActiveDoc.Objects.Count;
+            int before = RhinoDoc.ActiveDoc.Objects.Count();
             plate.FlattenBrepAndCurvesToDoc(target, att);
             List<RhinoObject> added = RhinoDoc.ActiveDoc.Objects.Skip(before).ToList();
             Assert.Equal(5, added.Count);
@@ -234,10 +234,10 @@ namespace PluginTests
         [Fact]
         public void ModuleOutlines_EvenVdiv_GiveNothing()
         {
-            int before = RhinoDoc.ActiveDoc.Objects.Count;
+            int before = RhinoDoc.ActiveDoc.Objects.Count();
             Assert.Empty(PlateTools.MeshTest(PlateTools.DiamondMeshFromSrf(Sheet, 2, 2), 2, true));
             Assert.Empty(PlateTools.HalfShiftedHexagons(PlateTools.QMeshFromSrf(Sheet, 4, 4), 4, true));
-            Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.Count);
+            Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.Count());
         }
 
         [Fact]
@@ -309,17 +309,17 @@ namespace PluginTests
             }
             Assert.Equal(runs.Count, runs.Distinct().Count());
             Assert.All(runs, r => Assert.Contains((r.Item2, r.Item1), runs));
-            Assert.Empty(new PlateTools.Plate().CreateMeshPlate().Faces);
+            Assert.Equal(0, new PlateTools.Plate().CreateMeshPlate().Faces.Count);
         }
 
         [Fact]
         public void FlattenBrepAndCurvesToDoc_SwallowsFailures()
         {
             PlateTools.Plate plate = Slab("Q");
-            int before = RhinoDoc.ActiveDoc.Objects.Count;
+            int before = RhinoDoc.ActiveDoc.Objects.Count();
             // No brep yet: nothing is added; the returned plate has only the name.
             Assert.Equal("Q", plate.FlattenBrepAndCurvesToDoc(Plane.WorldXY, new ObjectAttributes()).Name);
-            Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.Count);
+            Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.Count());
             // Slots null: the solid is built without, and flattening stops after the contours.
             plate.CreatePlateBrepSlots();
             Assert.Equal(6, Assert.Single(plate.brep).Faces.Count);

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Grasshopper.Kernel
 {
-    public enum GH_ParamAccess { item, list, tree }
+    public enum GH_ParamAccess { item, list }
 
     public enum GH_Exposure { hidden, primary, secondary }
 
@@ -29,7 +29,6 @@ namespace Grasshopper.Kernel
     {
         public string Name { get; set; }
         public string NickName { get; set; }
-        public string Description { get; set; }
         public string TypeName { get; set; }
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
@@ -57,7 +56,6 @@ namespace Grasshopper.Kernel
         {
             Name = name;
             NickName = nickname;
-            Description = description;
             Category = category;
             SubCategory = subCategory;
             RegisterInputParams(new GH_InputParamManager(Params.Input));
@@ -66,7 +64,6 @@ namespace Grasshopper.Kernel
 
         public string Name { get; }
         public string NickName { get; }
-        public string Description { get; }
         public string Category { get; }
         public string SubCategory { get; }
         public GH_ComponentParams Params { get; } = new GH_ComponentParams();
@@ -122,9 +119,9 @@ namespace Grasshopper.Kernel
             {
             }
 
-            void Add(string type, string name, string nickname, string description, GH_ParamAccess access, IEnumerable defaults)
+            void Add(string type, string name, string nickname, GH_ParamAccess access, IEnumerable defaults)
             {
-                var p = new GH_Param { Name = name, NickName = nickname, Description = description, TypeName = type, Access = access };
+                var p = new GH_Param { Name = name, NickName = nickname, TypeName = type, Access = access };
                 if (defaults != null)
                 {
                     p.Default.AddRange(defaults.Cast<object>());
@@ -134,57 +131,57 @@ namespace Grasshopper.Kernel
 
             public void AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue = null)
             {
-                Add("Text", name, nickname, description, access, defaultValue == null ? null : new[] { defaultValue });
+                Add("Text", name, nickname, access, defaultValue == null ? null : new[] { defaultValue });
             }
 
             public void AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<string> defaultValues)
             {
-                Add("Text", name, nickname, description, access, defaultValues);
+                Add("Text", name, nickname, access, defaultValues);
             }
 
             public void AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? defaultValue = null)
             {
-                Add("Number", name, nickname, description, access, defaultValue == null ? null : new[] { defaultValue.Value });
+                Add("Number", name, nickname, access, defaultValue == null ? null : new[] { defaultValue.Value });
             }
 
             public void AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? defaultValue = null)
             {
-                Add("Integer", name, nickname, description, access, defaultValue == null ? null : new[] { defaultValue.Value });
+                Add("Integer", name, nickname, access, defaultValue == null ? null : new[] { defaultValue.Value });
             }
 
             public void AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? defaultValue = null)
             {
-                Add("Boolean", name, nickname, description, access, defaultValue == null ? null : new[] { defaultValue.Value });
+                Add("Boolean", name, nickname, access, defaultValue == null ? null : new[] { defaultValue.Value });
             }
 
             public void AddPointParameter(string name, string nickname, string description, GH_ParamAccess access)
             {
-                Add("Point", name, nickname, description, access, null);
+                Add("Point", name, nickname, access, null);
             }
 
             public void AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access)
             {
-                Add("Vector", name, nickname, description, access, null);
+                Add("Vector", name, nickname, access, null);
             }
 
             public void AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access)
             {
-                Add("Curve", name, nickname, description, access, null);
+                Add("Curve", name, nickname, access, null);
             }
 
             public void AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access)
             {
-                Add("Surface", name, nickname, description, access, null);
+                Add("Surface", name, nickname, access, null);
             }
 
             public void AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access)
             {
-                Add("Mesh", name, nickname, description, access, null);
+                Add("Mesh", name, nickname, access, null);
             }
 
             public void AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access)
             {
-                Add("Brep", name, nickname, description, access, null);
+                Add("Brep", name, nickname, access, null);
             }
         }
 

@@ -8,11 +8,7 @@ namespace Rhino.Geometry
 {
     public enum LoftType
     {
-        Normal,
-        Loose,
-        Tight,
-        Straight,
-        Uniform
+        Normal
     }
 
     public class Brep

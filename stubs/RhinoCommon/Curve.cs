@@ -26,7 +26,6 @@ namespace Rhino.Geometry
         public bool IsValid => Points.IsValid;
         public bool IsClosed => Points.IsClosed;
         public Point3d PointAtStart => Points.Count > 0 ? Points[0] : Point3d.Unset;
-        public Point3d PointAtEnd => Points.Count > 0 ? Points[Points.Count - 1] : Point3d.Unset;
 
         public bool TryGetPolyline(out Polyline polyline)
         {

@@ -9,10 +9,7 @@ namespace Rhino.DocObjects
 {
     public enum ObjectColorSource
     {
-        ColorFromLayer,
-        ColorFromObject,
-        ColorFromMaterial,
-        ColorFromParent
+        ColorFromObject
     }
 
     public class ObjectAttributes
@@ -39,8 +36,6 @@ namespace Rhino.DocObjects
     public class ObjectTable : IEnumerable<RhinoObject>
     {
         private readonly List<RhinoObject> objects = new List<RhinoObject>();
-
-        public int Count => objects.Count;
 
         public Guid AddBrep(Brep brep, ObjectAttributes attributes = null) => Add(brep, attributes);
         public Guid AddSurface(Surface surface, ObjectAttributes attributes = null) => Add(surface, attributes);

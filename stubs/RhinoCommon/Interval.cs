@@ -16,8 +16,6 @@ namespace Rhino.Geometry
         }
 
         public double this[int index] => index == 0 ? T0 : index == 1 ? T1 : throw new IndexOutOfRangeException();
-
-        public double Length => T1 - T0;
     }
 
     public struct BoundingBox

@@ -28,7 +28,6 @@ namespace Rhino.Geometry
         }
 
         public bool IsQuad => C != D;
-        public bool IsTriangle => C == D;
 
         internal int[] Corners() => IsQuad ? new[] { A, B, C, D } : new[] { A, B, C };
         internal MeshFace Flip() => IsQuad ? new MeshFace(A, D, C, B) : new MeshFace(A, C, B);

@@ -2,7 +2,6 @@
 // (vertices, faces, vertex and face normals, topology vertices and edges, n-gons) and the topology
 // they read, worked out again after every change of the mesh.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -120,7 +119,7 @@ namespace Rhino.Geometry.Collections
         }
     }
 
-    public class MeshFaceList : IEnumerable<MeshFace>
+    public class MeshFaceList
     {
         private readonly Mesh mesh;
 
@@ -169,7 +168,6 @@ namespace Rhino.Geometry.Collections
         }
 
         public IEnumerator<MeshFace> GetEnumerator() => mesh.F.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     // Only the list type: nothing reads vertex normals.
@@ -189,7 +187,6 @@ namespace Rhino.Geometry.Collections
             this.mesh = mesh;
         }
 
-        public int Count => mesh.FaceNormalArray.Length;
         public Vector3f this[int index] => mesh.FaceNormalArray[index];
 
         // The normals are always those of the mesh as it is, so this only works them out now.
@@ -249,8 +246,6 @@ namespace Rhino.Geometry.Collections
         {
             this.mesh = mesh;
         }
-
-        public int Count => mesh.N.Count;
 
         public void AddNgons(IEnumerable<MeshNgon> ngons)
         {

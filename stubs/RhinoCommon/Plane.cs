@@ -8,8 +8,7 @@ namespace Rhino.Geometry
     public enum PlaneFitResult
     {
         Success,
-        Failure,
-        Inconclusive
+        Failure
     }
 
     public struct Plane

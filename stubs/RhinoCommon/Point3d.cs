@@ -1,10 +1,9 @@
 // Stand-in for Rhino's RhinoCommon, written for these plug-ins: the point values Point3d and Point3f.
 using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
-    public struct Point3d : IComparable<Point3d>, IComparable
+    public struct Point3d : IComparable<Point3d>
     {
         public double X { get; set; }
         public double Y { get; set; }
@@ -50,7 +49,6 @@ namespace Rhino.Geometry
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator *(Point3d p, double t) => new Point3d(p.X * t, p.Y * t, p.Z * t);
-        public static Point3d operator *(double t, Point3d p) => p * t;
         public static Point3d operator /(Point3d p, double t) => new Point3d(p.X / t, p.Y / t, p.Z / t);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
@@ -64,13 +62,6 @@ namespace Rhino.Geometry
             int c = X.CompareTo(other.X);
             if (c == 0) c = Y.CompareTo(other.Y);
             return c != 0 ? c : Z.CompareTo(other.Z);
-        }
-
-        int IComparable.CompareTo(object obj) => CompareTo((Point3d)obj);
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
         }
     }
 

@@ -9,17 +9,6 @@ namespace Rhino.Geometry
 
         public double this[int row, int column]
         {
-            get
-            {
-                switch (row * 4 + column)
-                {
-                    case 0: return M00; case 1: return M01; case 2: return M02; case 3: return M03;
-                    case 4: return M10; case 5: return M11; case 6: return M12; case 7: return M13;
-                    case 8: return M20; case 9: return M21; case 10: return M22; case 11: return M23;
-                    case 12: return M30; case 13: return M31; case 14: return M32; case 15: return M33;
-                    default: throw new IndexOutOfRangeException();
-                }
-            }
             set
             {
                 switch (row * 4 + column)
