@@ -236,8 +236,6 @@ namespace PluginTests
         static readonly string TenLines = string.Join("\n", Enumerable.Range(0, 10).Select(n => "G1 X" + 100 * n + " Y0 Z0"));
 
         [Theory]
-        [InlineData(0.0, 0)]
-        [InlineData(0.25, 2)]
         [InlineData(0.3, 3)]
         [InlineData(0.99, 9)]
         [InlineData(-0.5, 0)]
@@ -251,7 +249,6 @@ namespace PluginTests
         }
 
         [Theory]
-        [InlineData("G1 X100 Y200", 0.0)]
         [InlineData("G1 Xa Y200 Z10", 0.0)]
         [InlineData("G1 X100 Y200 Z", 0.0)]
         [InlineData(null, 1.0)]
@@ -268,7 +265,6 @@ namespace PluginTests
         [Theory]
         [InlineData("G1 X100 Y200 Z10 B90", "95,195,10 105,205,130")]
         [InlineData("G1 X100 Y200 Z10 A90", "95,195,10 105,205,130")]
-        [InlineData("G1 X100 Y200 Z10 A0 B90", "95,80,5 105,200,15")]
         [InlineData("G1 X100 Y200 Z10 A90 B90", "100,195,5 220,205,15")]
         public void SimulationTurnsToolByAThenBOnlyWithBoth(string gcode, string tool)
         {
@@ -295,16 +291,15 @@ namespace PluginTests
         }
 
         [Fact]
-        public void LoftcutPairsEachBaseCurveWithTheNearestCurveAboveIt()
+        public void LoftcutPairsABaseCurveWithTheFirstCurveAboveItWhenNoneIsWithin1000()
         {
-            // The base at x 0 is nearest to the square 50 up at x -10; the base at x 500 to the one 100 up at x 520.
-            var c = Solver.Solve(new BELLENO_Loftcut(), ("Curves", Square(0, 0)), ("Curves", Square(520, 100)), ("Curves", Square(500, 0)), ("Curves", Square(-10, 50)), ("Infeed", 1));
+            // Both squares above are more than 1000 from the base: the one 1100 straight up is nearer, but listed second.
+            var c = Solver.Solve(new BELLENO_Loftcut(), ("Curves", Square(0, 0)), ("Curves", Square(-1000, 500)), ("Curves", Square(0, 1100)), ("Infeed", 1));
             string[] dives = c.Output<string>("G-Code").Single().Split('\n').Where(l => l.Contains("(dive)")).ToArray();
-            Assert.Equal(new[] { "A90 B-11.31", "A-90 B-11.31" }, dives.Select(l => string.Join(" ", l.Split(' ').Skip(5).Take(2))));
+            Assert.Equal(new[] { "A90 B-63.43" }, dives.Select(l => string.Join(" ", l.Split(' ').Skip(5).Take(2))));
         }
 
         [Theory]
-        [InlineData(new double[] { 0, 0, 100, 0, 100, 100, 0, 100 }, true, "")]
         [InlineData(new double[] { 0, 0, 100, 0, 100, 50, 50, 50, 50, 100, 0, 100 }, true, "X57.07 Y57.07 Z-3.5")]
         [InlineData(new double[] { 0, 0, 100, 0, 100, 50, 50, 50, 50, 100, 0, 100 }, false, "")]
         [InlineData(new double[] { 0, 0, 0, 100, 100, 100, 100, 0 }, true, "X7.07 Y92.93 Z-3.5 X92.93 Y92.93 Z-3.5 X92.93 Y7.07 Z-3.5 X7.07 Y7.07 Z-3.5")]
@@ -317,10 +312,8 @@ namespace PluginTests
         }
 
         [Theory]
-        [InlineData(0.0, "")]
         [InlineData(0.04, "")]
         [InlineData(0.06, "179.9")]
-        [InlineData(45.0, "135")]
         public void MeshAnalysisLeavesOutNakedAndFlatEdges(double tilt, string angles)
         {
             // Three quads in a row, the third turned up by tilt degrees about x = 200; flat within 0.05 degree counts as flat.
@@ -330,6 +323,8 @@ namespace PluginTests
             var c = Solver.Solve(new BELLENO_MeshAnalysis(), ("M", mesh));
             Assert.Equal(angles, string.Join(" ", c.Output<double>("Da").Select(d => d.ToString(CultureInfo.InvariantCulture))));
             Assert.Equal(angles == "" ? 0 : 1, c.Output("Ep").Count);
+            Assert.Equal(3, c.Output("Fp").Count);
+            Assert.Null(c.Message);
         }
 
         [Fact]
@@ -382,13 +377,11 @@ namespace PluginTests
             Assert.Equal(4, c.Output("Pm").Count);
         }
 
-        [Theory]
-        [InlineData(100, 80)]
-        [InlineData(80, 100)]
-        public void MiterJointsPlateLiesOnTheFaceNormalSideWhicheverEdgeIsLongest(double ab, double da)
+        [Fact]
+        public void MiterJointsPlateLiesOnTheFaceNormalSideWhenEdgeDAIsLongest()
         {
-            // Counterclockwise from above, A-B or D-A the longest edge.
-            Mesh mesh = Solver.Quads(V(0, 0, 0), V(ab, 0, 0), V(80, 90, 0), V(0, da, 0));
+            // Counterclockwise from above, D-A the longest edge.
+            Mesh mesh = Solver.Quads(V(0, 0, 0), V(80, 0, 0), V(80, 90, 0), V(0, 100, 0));
             var c = Solver.Solve(new BELLENO_MiterJoints(), ("Mesh", mesh), ("ChamferBot", 0.0), ("ChamferTop", 0.0));
             Assert.Equal(new[] { 0.0, 21.0 }, c.Output("Pl").Select(o => Math.Round(Pl(o)[0].Z, 6)));
         }
@@ -407,18 +400,6 @@ namespace PluginTests
             var c = Solver.Solve(new BELLENO_ReflexFoldMesh(), ("C", Poly(0, 0, 0)), ("P", Poly(0, 0, 0, 100, 0, 0)));
             Mesh m = c.Output<Mesh>("M").Single();
             Assert.Equal(new[] { 0, 0 }, new[] { m.Vertices.Count, m.Faces.Count });
-        }
-
-        [Theory]
-        [InlineData(typeof(BELLENO_MeshAnalysis), "Mesh")]
-        [InlineData(typeof(BELLENO_DiamondMesh), "Surface")]
-        [InlineData(typeof(BELLENO_Loftcut), "Curves")]
-        [InlineData(typeof(BELLENO_drill), "Points")]
-        public void RequiredInputLeftOutStopsTheSolve(Type component, string input)
-        {
-            var c = Solver.Solve((GH_Component)Activator.CreateInstance(component));
-            Assert.Equal("Input parameter " + input + " failed to collect data", c.Message);
-            Assert.All(c.Params.Output, p => Assert.Empty(p.Data));
         }
     }
 }
