@@ -111,12 +111,16 @@ namespace PluginTests
             // Four fan triangles per cell; welded: 16 grid corners and 9 fan centres.
             Assert.Equal(36, mesh.Faces.Count);
             Assert.Equal(25, mesh.Vertices.Count);
-            List<MeshNgon> ngons = mesh.GetNgonAndFacesEnumerable().ToList();
-            Assert.Equal(9, ngons.Count);
-            for (int k = 0; k < 9; k++)
+            // An open polyline listed first is left out: each n-gon still holds its own cell's faces.
+            foreach (Mesh m in new[] { mesh, PlateToolsR6.NGMeshFromPolylineCells(cells.Prepend(new Polyline(Pts(0, 0, 0, 10, 0, 0, 10, 10, 0))).ToList(), false) })
             {
-                Assert.Equal(Enumerable.Range(4 * k, 4).Select(f => (uint)f), ngons[k].FaceIndexList());
-                Assert.Equal(cells[k].Take(4), ngons[k].BoundaryVertexIndexList().Select(v => (Point3d)mesh.Vertices[(int)v]), Same);
+                List<MeshNgon> ngons = m.GetNgonAndFacesEnumerable().ToList();
+                Assert.Equal(9, ngons.Count);
+                for (int k = 0; k < 9; k++)
+                {
+                    Assert.Equal(Enumerable.Range(4 * k, 4).Select(f => (uint)f), ngons[k].FaceIndexList());
+                    Assert.Equal(cells[k].Take(4), ngons[k].BoundaryVertexIndexList().Select(v => (Point3d)m.Vertices[(int)v]), Same);
+                }
             }
             // One cell: four triangles, each from a corner to the next and the one centre vertex.
             Mesh fan = PlateToolsR6.MeshFromPolyline(cells[4]);
@@ -130,7 +134,13 @@ namespace PluginTests
         public void Job19_NeighbourOutlineAndDual()
         {
             // Only the middle cell is all surrounded; its neighbours' planes meet it at its own corners.
-            Polyline middle = Pl(Assert.Single(PlateToolsR6.TPSNGMeshTPI(PlateToolsR6.NGMeshFromPolylineCells(Dome(), false))));
+            // A lone face beside the n-gons, outside any of them, changes nothing.
+            Mesh mesh = PlateToolsR6.NGMeshFromPolylineCells(Dome(), false);
+            mesh.Vertices.Add(100, 0, 0);
+            mesh.Vertices.Add(110, 0, 0);
+            mesh.Vertices.Add(110, 10, 0);
+            mesh.Faces.AddFace(25, 26, 27);
+            Polyline middle = Pl(Assert.Single(PlateToolsR6.TPSNGMeshTPI(mesh)));
             Assert.True(middle.IsClosed && middle.Count == 5);
             Assert.True(Has(middle, 10, 10, 28, 20, 10, 28, 20, 20, 28, 10, 20, 28));
 

@@ -187,7 +187,7 @@ namespace LanvaRio
                     {
                         Rhino.Geometry.Brep[] B = CreatePlateBrep(crvTop, crvBot);
                         foreach (Brep b in B)
-                            RhinoDoc.ActiveDoc.Objects.AddBrep(b);
+                            RhinoDoc.ActiveDoc.Objects.AddBrep(b, att);
                     }
                 }
             }

@@ -45,7 +45,7 @@ namespace LanvaRio
         }
 
         /// <summary>
-        /// Builds a triangle fan from a closed polyline around the average of its points; the
+        /// Builds a triangle fan from a closed polyline around the average of its corners; the
         /// polyline is expected to end on its first point.
         /// </summary>
         public static  Mesh MeshFromPolyline(Polyline poly)
@@ -53,14 +53,13 @@ namespace LanvaRio
             var mesh = new Mesh();
 
             Point3d _collectivePoint = new Point3d();
-            for (int i = 0; i < poly.Count; i++)
+            for (int i = 0; i < poly.Count - 1; i++)
             {
                 _collectivePoint += poly[i];
             }
-            // The centroid averages every point, including the repeated closing point of a closed
-            // polyline, so the first vertex counts twice; an empty polyline divides by zero and
-            // yields NaN coordinates.
-            _collectivePoint /= poly.Count;
+            // The centroid averages the corners, leaving out the repeated closing point of the
+            // closed polyline.
+            _collectivePoint /= poly.Count - 1;
 
             List<Point3d> _temppoints = new List<Point3d>();
             List<MeshFace> _meshFaces = new List<MeshFace>();
@@ -138,12 +137,10 @@ namespace LanvaRio
                 try
                 {
                     uint[] _fid = _ngonFace.FaceIndexList();
-                    // Reads the second face of the n-gon; an n-gon with a single face throws here,
-                    // and its plane is then skipped, which shifts every later plane index by one.
-                    uint _myval = _fid[1];
+                    // Reads the first face of the n-gon, which every n-gon and lone face has, so
+                    // no plane is skipped and _ctg always equals Count.
+                    uint _myval = _fid[0];
                     int _facengonid = _ngons.NgonIndexFromFaceIndex(Convert.ToInt32(_myval));
-                    // Inserting at _ctg only matches appending while no earlier n-gon was skipped;
-                    // a gap makes _ctg exceed Count and throw.
                     _ngonPlanes.Insert(_ctg, tpln);
                 }
                 catch
@@ -157,7 +154,7 @@ namespace LanvaRio
             foreach(var nn in _ngonEnumerableAndFaces)
             {
                 uint[] _fid = nn.FaceIndexList();
-                uint _myval = _fid[1];
+                uint _myval = _fid[0];
                 int _facengonid = _ngons.NgonIndexFromFaceIndex(Convert.ToInt32(_myval));
 
                 List<int> _neightIDS = GetNgonNeighborIDs(meshIN, nn);
@@ -430,9 +427,8 @@ namespace LanvaRio
             foreach (var _poly in tpolys)
             {
                 List<int> _idsets = new List<int>();
-                // Invalid or open polylines add no entry to _NGonIDs, but the loop below still
-                // walks every polyline, so from then on the indices pair the wrong faces or run
-                // off the list.
+                // Invalid or open polylines add an empty entry to _NGonIDs, so the loop below,
+                // which walks every polyline, pairs each cell with its own faces.
                 if (_poly.IsValid)
                 { if (_poly.IsClosed)
                     {
@@ -452,9 +448,9 @@ namespace LanvaRio
                             _CurrentID++;
 
                         }
-                        _NGonIDs.Add(_idsets);
                     }
                 }
+                _NGonIDs.Add(_idsets);
             }
            
           
@@ -476,6 +472,7 @@ namespace LanvaRio
             var _VP3dArray = _MVL.ToPoint3dArray();
             for (int i = 0; i < tpolys.Count; i++)
             {
+                if (_NGonIDs[i].Count == 0) continue; // no faces: the polyline was left out
                 List<int> _vrrts = new List<int>();
                 // Count-1 skips the closing point, which repeats the first corner.
                 for (int j = 0; j < tpolys[i].Count -1; j++)
