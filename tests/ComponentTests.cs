@@ -13,6 +13,14 @@ namespace PluginTests
     // Jobs 1 to 15 of jobs.md, each solved as the host does, then the rules and error paths they rest on.
     public class ComponentTests
     {
+        // Runs f under German number formats, whose decimal separator is a comma.
+        static T German<T>(Func<T> f)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { return f(); } finally { CultureInfo.CurrentCulture = culture; }
+        }
+
         static string P(Point3d p)
         {
             return string.Join(",", new[] { p.X, p.Y, p.Z }.Select(v => (Math.Round(v, 2) + 0.0).ToString(CultureInfo.InvariantCulture)));
@@ -73,6 +81,9 @@ namespace PluginTests
             List<object> solids = c.Output("tool");
             Assert.Equal(13, solids.Count);
             Assert.Equal(new[] { "0,0,-50 1500,2500,0", "95,195,10 105,205,130", "45,145,130 155,255,236" }, solids.Take(3).Select(Box));
+            // G-code has dot decimals whatever the culture.
+            c = German(() => Solver.Solve((GH_Component)Activator.CreateInstance(sim.GetType()), ("G-Code", "G1 X100.5 Y200.5 Z10.5"), ("Rtool", 5.0), ("Ltool", 120.0)));
+            Assert.Equal("95.5,195.5,10.5 105.5,205.5,130.5", Box(c.Output("tool")[1]));
         }
 
         [Fact]
@@ -174,6 +185,9 @@ namespace PluginTests
             // Two infeeds per pair, the tool one radius outside the wall.
             Assert.Equal(new[] { "X-10 Y-10 Z50", "X-10 Y-10 Z0", "X490 Y-10 Z50", "X490 Y-10 Z0" },
                 lines.Where(l => l.EndsWith("(dive)")).Select(l => string.Join(" ", l.Split(' ').Skip(2).Take(3))));
+            // Dot decimals whatever the culture.
+            c = German(() => Solver.Solve(new BELLENO_Loftcut(), ("Curves", Square(0.5, 0)), ("Curves", Square(0.5, 100)), ("Infeed", 1), ("Zfeed", 2000.5)));
+            Assert.Contains(" G1 X-9.5 Y-10 Z0 A0 B0 F2000.5 (dive)", c.Output<string>("G-Code").Single());
         }
 
         [Fact]
@@ -187,6 +201,9 @@ namespace PluginTests
             Assert.True(Crossings(Pl(contours[0]).Select(p => p.Y - 1000)) >= 8);
             Assert.True(Crossings(Pl(contours[2]).Select(p => p.Z)) >= 8);
             Assert.Equal(new[] { "0,-100,0" }, c.Output<Vector3d>("IV_vecs").Where(v => v.Length > 0).Select(v => P(new Point3d(v.X, v.Y, v.Z))));
+            // A user's vector "edge,x,y,z" reads dot decimals whatever the culture.
+            c = German(() => Solver.Solve(new BELLENO_MTSJoints(), ("Mesh", Fold(1000, 1000)), ("Insert Vectors", "0,0.5,0,1")));
+            Assert.Equal(new[] { "50,0,100", "0,-100,0" }, c.Output<Vector3d>("IV_vecs").Where(v => v.Length > 0).Select(v => P(new Point3d(v.X, v.Y, v.Z))));
         }
 
         // Sign changes among the points half a plate thickness (10.5) off the fold line.
@@ -214,6 +231,8 @@ namespace PluginTests
         {
             var c = Solver.Solve(new BELLENO_drawnc(), ("G-Code", "G1 X0 Y0 Z0\nG1 X10 Y0 Z5\nG1 X10 Y20 Z5"));
             Assert.Equal(new[] { "0,0,0", "10,0,5", "10,20,5" }, c.Output<Polyline>("Toolpath").Single().Select(P));
+            c = German(() => Solver.Solve(new BELLENO_drawnc(), ("G-Code", "G1 X0.5 Y0 Z0\nG1 X10 Y20.5 Z5")));
+            Assert.Equal(new[] { "0.5,0,0", "10,20.5,5" }, c.Output<Polyline>("Toolpath").Single().Select(P));
         }
 
         [Fact]

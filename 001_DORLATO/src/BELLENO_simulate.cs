@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Grasshopper.Kernel;
 using System.Runtime;
 using Grasshopper;
@@ -104,34 +105,32 @@ namespace DORLATO
                             if (item[0] == 'X')
                             {
                                 string dummy = item.Remove(0, 1);
-                                // TryParse uses the current culture's decimal separator. X counts
-                                // as present only when it parses. For Y, Z, B and A, the letter
+                                // G-code uses a dot decimal whatever the culture. X, Y and Z
+                                // count as present only when they parse. For B and A, the letter
                                 // alone sets the flag, and a failed parse leaves the value at 0.
-                                if (double.TryParse(dummy, out X)) Xbool = true;
+                                if (double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out X)) Xbool = true;
                             }
                             if (item[0] == 'Y')
                             {
 
                                 string dummy = item.Remove(0, 1);
-                                double.TryParse(dummy, out Y);
-                                Ybool = true;
+                                if (double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out Y)) Ybool = true;
                             }
                             if (item[0] == 'Z')
                             {
                                 string dummy = item.Remove(0, 1);
-                                double.TryParse(dummy, out Z);
-                                Zbool = true;
+                                if (double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out Z)) Zbool = true;
                             }
                             if (item[0] == 'B')
                             {
                                 string dummy = item.Remove(0, 1);
-                                double.TryParse(dummy, out B);
+                                double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out B);
                                 Bbool = true;
                             }
                             if (item[0] == 'A')
                             {
                                 string dummy = item.Remove(0, 1);
-                                double.TryParse(dummy, out A);
+                                double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out A);
                                 Abool = true;
                             }
 

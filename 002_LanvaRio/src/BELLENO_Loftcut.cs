@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using Grasshopper.Kernel;
@@ -116,7 +117,7 @@ namespace LanvaRio
                 mjc.Add(h);
             }
 
-            mjc.Add("G0 X0 Y0 Z" + Zsec.ToString() + " (startpos)");
+            mjc.Add("G0 X0 Y0 Z" + Zsec.ToString(CultureInfo.InvariantCulture) + " (startpos)");
 
             var pairs = find_pairs(crvs);
 
@@ -333,7 +334,7 @@ namespace LanvaRio
 
 
 
-                                ab1 = " " + rotaxes[0] + ptsAB1[0].ToString() + " " + rotaxes[1] + ptsAB1[1].ToString();
+                                ab1 = " " + rotaxes[0] + ptsAB1[0].ToString(CultureInfo.InvariantCulture) + " " + rotaxes[1] + ptsAB1[1].ToString(CultureInfo.InvariantCulture);
 
 
 
@@ -353,7 +354,7 @@ namespace LanvaRio
                                             mjc.Add("( ********************** turn ************************* )");
                                             mjc.Add("G0" + pt2nc(ptsCB1) + " ( retreat )");
                                             mjc.Add("G0" + ab1 + " ( new ab )");
-                                            mjc.Add("G1" + pt2nc(ptsDn2) + ab1 + " F" + Zfeed.ToString() + " ( return )");
+                                            mjc.Add("G1" + pt2nc(ptsDn2) + ab1 + " F" + Zfeed.ToString(CultureInfo.InvariantCulture) + " ( return )");
                                             mjc.Add("( ******************** end turn ********************** )");
                                         }
                                     }
@@ -362,9 +363,9 @@ namespace LanvaRio
 
 
                                 if (r == 0 && t == 0)
-                                    mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + Zfeed.ToString() + " (dive)");
+                                    mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + Zfeed.ToString(CultureInfo.InvariantCulture) + " (dive)");
                                 else
-                                    mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString());
+                                    mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture));
 
                                 ptsDn2 = ptsCB;
                                 ptsCB1 = ptsDn0;
@@ -375,10 +376,10 @@ namespace LanvaRio
                                 if (noti)
                                 {
 
-                                    mjc.Add("G1" + pt2nc(Xangl) + ab1 + " F" + XYfeed.ToString() + " (notch 1)");
+                                    mjc.Add("G1" + pt2nc(Xangl) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture) + " (notch 1)");
 
                                     if (t == pts[0].Length - 2)
-                                        mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString() + " (notch on extraction pt, ret to tcp)");
+                                        mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture) + " (notch on extraction pt, ret to tcp)");
 
                                 }
                             }
@@ -394,7 +395,7 @@ namespace LanvaRio
             }
 
          
-            mjc.Add("G0 X0 Y0 Z" + Zsec.ToString() + " (endpos)");
+            mjc.Add("G0 X0 Y0 Z" + Zsec.ToString(CultureInfo.InvariantCulture) + " (endpos)");
 
             var writestr = write_check(mjc);
             return writestr;
@@ -545,7 +546,7 @@ namespace LanvaRio
 
         private string pt2nc(Point3d pt)
         {
-            string ptstr = " X" + Math.Round(pt[0], 2).ToString() + " Y" + Math.Round(pt[1], 2).ToString() + " Z" + Math.Round(pt[2], 2).ToString();
+            string ptstr = " X" + Math.Round(pt[0], 2).ToString(CultureInfo.InvariantCulture) + " Y" + Math.Round(pt[1], 2).ToString(CultureInfo.InvariantCulture) + " Z" + Math.Round(pt[2], 2).ToString(CultureInfo.InvariantCulture);
             return ptstr;
         }
         

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -217,9 +218,9 @@ namespace LanvaRio
                 try
                 {
                     int index = int.Parse(values[0]);
-                    inVec.X = Convert.ToDouble(values[1]);
-                    inVec.Y = Convert.ToDouble(values[2]);
-                    inVec.Z = Convert.ToDouble(values[3]);
+                    inVec.X = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
+                    inVec.Y = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
+                    inVec.Z = Convert.ToDouble(values[3], CultureInfo.InvariantCulture);
                     insertvecs[index] = inVec;
                 }
                 catch { RhinoApp.WriteLine("**** custom vector input read error: " + values + " ****"); };

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using Grasshopper.Kernel;
@@ -92,7 +93,7 @@ namespace LanvaRio
                             if(str[0] == 'X')
                             {
                                 string xt = str.Remove(0, 1);
-                                if(Double.TryParse(xt, out X))
+                                if(Double.TryParse(xt, NumberStyles.Float, CultureInfo.InvariantCulture, out X))
                                 {
                                     valx = true;
                                 }
@@ -101,15 +102,13 @@ namespace LanvaRio
                             if(str[0] =='Y')
                             {
                                 string xt = str.Remove(0, 1);
-                                Double.TryParse(xt, out Y);
-                                valy = true;
+                                if (Double.TryParse(xt, NumberStyles.Float, CultureInfo.InvariantCulture, out Y)) valy = true;
 
                             }
                             if (str[0] == 'Z')
                             {
                                 string xt = str.Remove(0, 1);
-                                Double.TryParse(xt, out Z);
-                                valz = true;
+                                if (Double.TryParse(xt, NumberStyles.Float, CultureInfo.InvariantCulture, out Z)) valz = true;
 
                             }
                         }

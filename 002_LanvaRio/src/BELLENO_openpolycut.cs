@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Rhino;
 using Rhino.Geometry;
@@ -199,14 +200,14 @@ namespace LanvaRio
 
 
 
-            retstr += " X" + (Math.Round(origin.X, 2)).ToString();
-            retstr += " Y" + (Math.Round(origin.Y, 2)).ToString();
-            retstr += " Z" + (Math.Round(origin.Z, 2)).ToString();
+            retstr += " X" + (Math.Round(origin.X, 2)).ToString(CultureInfo.InvariantCulture);
+            retstr += " Y" + (Math.Round(origin.Y, 2)).ToString(CultureInfo.InvariantCulture);
+            retstr += " Z" + (Math.Round(origin.Z, 2)).ToString(CultureInfo.InvariantCulture);
 
-            retstr += " C" + (a).ToString();
-            retstr += " B" + (b).ToString();
+            retstr += " C" + (a).ToString(CultureInfo.InvariantCulture);
+            retstr += " B" + (b).ToString(CultureInfo.InvariantCulture);
 
-            if (!cpm.rapid) retstr += " F" + (cpm.Feed).ToString();
+            if (!cpm.rapid) retstr += " F" + (cpm.Feed).ToString(CultureInfo.InvariantCulture);
 
 
 

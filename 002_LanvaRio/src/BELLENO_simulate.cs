@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Geometry;
@@ -97,35 +98,33 @@ namespace LanvaRio
                             if (item[0] == 'X')
                             {
                                 string val = item.Remove(0, 1);
-                                // Only X is flagged by a successful parse; Y, Z, B and A are
-                                // flagged even when their value fails to parse, leaving that axis
-                                // at 0.
-                                if (double.TryParse(val, out posX))
+                                // X, Y and Z are flagged only by a successful parse, with a dot
+                                // decimal whatever the culture; B and A are flagged even when their
+                                // value fails to parse, leaving that axis at 0.
+                                if (double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out posX))
                                     isposX = true;
                             }
                             if (item[0] == 'Y')
                             {
                                 string val = item.Remove(0, 1);
-                                double.TryParse(val, out posY);
-                                isposY = true;
+                                if (double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out posY)) isposY = true;
                             }
                             if (item[0] == 'Z')
                             {
                                 string val = item.Remove(0, 1);
-                                double.TryParse(val, out posZ);
-                                isposZ = true;
+                                if (double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out posZ)) isposZ = true;
                             }
 
                             if (item[0] == 'B')
                             {
                                 string val = item.Remove(0, 1);
-                                double.TryParse(val, out posB);
+                                double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out posB);
                                 isposB = true;
                             }
                             if (item[0] == 'A')
                             {
                                 string val = item.Remove(0, 1);
-                                double.TryParse(val, out posA);
+                                double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out posA);
                                 isposA = true;
                             }
                         }
