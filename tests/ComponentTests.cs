@@ -11,6 +11,7 @@ using static PluginTests.Solver;
 namespace PluginTests
 {
     // Jobs 1 to 15 of jobs.md, each solved as the host does, then the rules and error paths they rest on.
+    [Collection("PlateTools document")]
     public class ComponentTests
     {
         // Runs f under German number formats, whose decimal separator is a comma.
@@ -193,6 +194,7 @@ namespace PluginTests
         [Fact]
         public void Job11_MtsJointsGiveDovetailedContoursAlongTheFold()
         {
+            int before = Rhino.RhinoDoc.ActiveDoc.Objects.Count();
             var c = Solver.Solve(new BELLENO_MTSJoints(), ("Mesh", Fold(1000, 1000)));
             List<object> contours = c.Output("Pl");
             Assert.Equal(4, contours.Count);
@@ -201,9 +203,10 @@ namespace PluginTests
             Assert.True(Crossings(Pl(contours[0]).Select(p => p.Y - 1000)) >= 8);
             Assert.True(Crossings(Pl(contours[2]).Select(p => p.Z)) >= 8);
             Assert.Equal(new[] { "0,-100,0" }, c.Output<Vector3d>("IV_vecs").Where(v => v.Length > 0).Select(v => P(new Point3d(v.X, v.Y, v.Z))));
-            // A user's vector "edge,x,y,z" reads dot decimals whatever the culture.
+            // A user's vector "edge,x,y,z" reads dot decimals whatever the culture; the solves add nothing to the document.
             c = German(() => Solver.Solve(new BELLENO_MTSJoints(), ("Mesh", Fold(1000, 1000)), ("Insert Vectors", "0,0.5,0,1")));
             Assert.Equal(new[] { "50,0,100", "0,-100,0" }, c.Output<Vector3d>("IV_vecs").Where(v => v.Length > 0).Select(v => P(new Point3d(v.X, v.Y, v.Z))));
+            Assert.Equal(before, Rhino.RhinoDoc.ActiveDoc.Objects.Count());
         }
 
         // Sign changes among the points half a plate thickness (10.5) off the fold line.

@@ -195,6 +195,8 @@ namespace LanvaRio
             {
                 foreach (Plane pln in P.Miterplanes)
                 {
+                    // No mitre plane is set by now; an unset one gives no surface.
+                    if (!pln.IsValid) continue;
                     PlaneSurface ps = new PlaneSurface(pln, new Interval(-100, 100), new Interval(-100, 100));
                     RhinoDoc.ActiveDoc.Objects.AddSurface(ps);
                 }
@@ -211,6 +213,7 @@ namespace LanvaRio
             // whose index is out of range, is reported and leaves that edge's vector unchanged.
             foreach (string vecString in usr_vecs)
             {
+                if (vecString.StartsWith("***")) continue; // the heading is no vector
                 inVec = new Vector3d();
                 string[] values = vecString.Split(',');
 
@@ -223,7 +226,7 @@ namespace LanvaRio
                     inVec.Z = Convert.ToDouble(values[3], CultureInfo.InvariantCulture);
                     insertvecs[index] = inVec;
                 }
-                catch { RhinoApp.WriteLine("**** custom vector input read error: " + values + " ****"); };
+                catch { RhinoApp.WriteLine("**** custom vector input read error: " + vecString + " ****"); };
                 inVec.Unitize();
             }
 
