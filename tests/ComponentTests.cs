@@ -325,9 +325,11 @@ namespace PluginTests
         [InlineData(new double[] { 0, 0, 100, 0, 100, 50, 50, 50, 50, 100, 0, 100 }, true, "X57.07 Y57.07 Z-3.5")]
         [InlineData(new double[] { 0, 0, 100, 0, 100, 50, 50, 50, 50, 100, 0, 100 }, false, "")]
         [InlineData(new double[] { 0, 0, 0, 100, 100, 100, 100, 0 }, true, "X7.07 Y92.93 Z-3.5 X92.93 Y92.93 Z-3.5 X92.93 Y7.07 Z-3.5 X7.07 Y7.07 Z-3.5")]
+        [InlineData(new double[] { 0, 100, 50, 100, 50, 50, 100, 50, 100, 0, 0, 0 }, true, "X42.93 Y92.93 Z-3.5 X92.93 Y42.93 Z-3.5 X92.93 Y7.07 Z-3.5 X7.07 Y7.07 Z-3.5 X7.07 Y92.93 Z-3.5")]
         public void LoftcutNotchesConcaveCorners(double[] outline, bool notch, string notches)
         {
-            // Counterclockwise from above is cut outside (the L's inner corner is concave), clockwise, a hole, inside.
+            // Counterclockwise from above is cut outside (the L's inner corner is concave), clockwise, a hole, inside
+            // (the L hole's five outer corners, not its inner one).
             var c = Solver.Solve(new BELLENO_Loftcut(), ("Curves", Outline(outline, 0)), ("Curves", Outline(outline, 100)), ("Infeed", 1), ("Notch", notch));
             string[] lines = c.Output<string>("G-Code").Single().Split('\n').Where(l => l.Contains("(notch 1)")).ToArray();
             Assert.Equal(notches, string.Join(" ", lines.Select(l => string.Join(" ", l.Split(' ').Skip(2).Take(3)))));

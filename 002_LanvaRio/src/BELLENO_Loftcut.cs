@@ -255,7 +255,7 @@ namespace LanvaRio
                             }
                             else if (orientation == "Clockwise")
                             {
-                                if (turncur.Z > 0)
+                                if (turnnext.Z > 0)
                                     noti = true;
                             }
 
@@ -503,6 +503,7 @@ namespace LanvaRio
                         var dist = ptorig0.DistanceTo(ptorig1);
                         dists.Add(dist);
                     }
+                    if (dists.Count == 0) continue; // no curve above to pair with
 
                     var shortestdist = 1000.0;
                     var assignedcrv = 0;
