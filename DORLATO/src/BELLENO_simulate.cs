@@ -51,7 +51,7 @@ namespace DORLATO
             if (!DA.GetData(3, ref Ltool)) { return; }
 
             // Rtool and Ltool are in the same units as the G-code coordinates.
-            List<Rhino.Geometry.Brep> br = cncanim(gcode, position, Rtool, Ltool);
+            List<Brep> br = cncanim(gcode, position, Rtool, Ltool);
 
             if (br != null)
             {
@@ -62,9 +62,9 @@ namespace DORLATO
 
 
         //--------------------------------------------------------
-        List<Rhino.Geometry.Brep> cncanim(string gcode, double pos, double Rtool, double Ltool)
+        List<Brep> cncanim(string gcode, double pos, double Rtool, double Ltool)
         {
-            List<Rhino.Geometry.Brep> Brep = new List<Rhino.Geometry.Brep>();
+            List<Brep> breps = new List<Brep>();
 
             if (gcode != null)
             {
@@ -74,8 +74,7 @@ namespace DORLATO
                 {
                     // With 10 lines, pos 0.5 gives line 5. pos 1.0 gives 10, which is past the
                     // last index, so nothing is drawn. A negative pos leaves line at 0.
-                    double f = pos * lines.Length;
-                    line = (int)f;
+                    line = (int)(pos * lines.Length);
                 }
                
                 bool Xbool = false;
@@ -104,33 +103,33 @@ namespace DORLATO
                         {
                             if (item[0] == 'X')
                             {
-                                string dummy = item.Remove(0, 1);
+                                string value = item.Remove(0, 1);
                                 // G-code uses a dot decimal whatever the culture. X, Y and Z
                                 // count as present only when they parse. For B and A, the letter
                                 // alone sets the flag, and a failed parse leaves the value at 0.
-                                if (double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out X)) Xbool = true;
+                                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out X)) Xbool = true;
                             }
                             if (item[0] == 'Y')
                             {
 
-                                string dummy = item.Remove(0, 1);
-                                if (double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out Y)) Ybool = true;
+                                string value = item.Remove(0, 1);
+                                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out Y)) Ybool = true;
                             }
                             if (item[0] == 'Z')
                             {
-                                string dummy = item.Remove(0, 1);
-                                if (double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out Z)) Zbool = true;
+                                string value = item.Remove(0, 1);
+                                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out Z)) Zbool = true;
                             }
                             if (item[0] == 'B')
                             {
-                                string dummy = item.Remove(0, 1);
-                                double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out B);
+                                string value = item.Remove(0, 1);
+                                double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out B);
                                 Bbool = true;
                             }
                             if (item[0] == 'A')
                             {
-                                string dummy = item.Remove(0, 1);
-                                double.TryParse(dummy, NumberStyles.Float, CultureInfo.InvariantCulture, out A);
+                                string value = item.Remove(0, 1);
+                                double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out A);
                                 Abool = true;
                             }
 
@@ -140,80 +139,80 @@ namespace DORLATO
                     // the returned list is empty.
                     if (Xbool & Ybool & Zbool)
                     {
-                        Point3d Set = new Point3d(X, Y, Z);
+                        Point3d tip = new Point3d(X, Y, Z);
 
-                        if (Set.IsValid)
+                        if (tip.IsValid)
                         {
 
                             Point3d Origin = new Point3d(750, 1250, -25.000);
                             // The plane's X axis is world Z and its Y axis is world X, so the
                             // plate spans X 0..1500, Y 0..2500, Z -50..0.
                             Box box = new Box(new Plane(Origin, Plane.WorldXY.Normal, Plane.WorldXY.XAxis), new Interval(-25.000, 25.000), new Interval(-750.000, 750.000), new Interval(-1250.000, 1250.000));
-                            Brep.Add(box.ToBrep());
+                            breps.Add(box.ToBrep());
 
 
 
                             // X along world -X and Y along world -Y give a normal of +Z. The tool
                             // therefore extends upward from the tip point.
-                            Plane tool = new Plane(Set, Set + new Vector3d(-1, 0, 0), Set + new Vector3d(0, -1, 0));
+                            Plane tool = new Plane(tip, tip + new Vector3d(-1, 0, 0), tip + new Vector3d(0, -1, 0));
                             // Kept separate on purpose. tool receives only the A rotation, while
-                            // toool receives A and then B. Parts built from tool.* below follow A
-                            // but not B.
-                            Plane toool = new Plane(Set, Set + new Vector3d(-1, 0, 0), Set + new Vector3d(0, -1, 0));
+                            // tiltedTool receives A and then B. Parts built from tool.* below
+                            // follow A but not B.
+                            Plane tiltedTool = new Plane(tip, tip + new Vector3d(-1, 0, 0), tip + new Vector3d(0, -1, 0));
 
                             if (Bbool & Abool)
                             {
                                 RhinoApp.WriteLine("Line " + line + " A=" + A + ", B=" + B);
                                 // A and B are in degrees. A turns about the plane's Z axis, which
-                                // is still vertical because toool has not been rotated yet.
-                                tool.Rotate(A * RhinoMath.ToRadians(1), toool.ZAxis);
-                                toool.Rotate(A * RhinoMath.ToRadians(1), toool.ZAxis);
+                                // is still vertical because tiltedTool has not been rotated yet.
+                                tool.Rotate(A * RhinoMath.ToRadians(1), tiltedTool.ZAxis);
+                                tiltedTool.Rotate(A * RhinoMath.ToRadians(1), tiltedTool.ZAxis);
                                 // B is applied after A, about the already-turned X axis, with its
                                 // sign negated. Swapping the order changes the tilt direction.
-                                toool.Rotate(B * RhinoMath.ToRadians(-1), toool.XAxis);
+                                tiltedTool.Rotate(B * RhinoMath.ToRadians(-1), tiltedTool.XAxis);
                             }
 
 
-                            Circle PCircle = new Circle(toool, Rtool);
+                            Circle PCircle = new Circle(tiltedTool, Rtool);
                             // Cylinder from the tip along the normal, so the cutter occupies
                             // tip..tip + Ltool.
                             Cylinder PCya = new Cylinder(PCircle, Ltool);
-                            Brep.Add(PCya.ToBrep(true, true));
+                            breps.Add(PCya.ToBrep(true, true));
 
                             // Moves the reference to the top of the cutter. Every head part after
                             // this is positioned from that point.
-                            toool.Origin += toool.Normal * Ltool;
+                            tiltedTool.Origin += tiltedTool.Normal * Ltool;
 
-                            Circle outTool = new Circle(toool, 55);
+                            Circle outTool = new Circle(tiltedTool, 55);
                             Cylinder outToolcya = new Cylinder(outTool, 70 + 36);
-                            Brep.Add(outToolcya.ToBrep(true, true));
+                            breps.Add(outToolcya.ToBrep(true, true));
 
-                            Circle inTool = new Circle(toool, 31.5);
+                            Circle inTool = new Circle(tiltedTool, 31.5);
                             // Negative height extends the holder back toward the tip, overlapping
                             // the cutter shank.
                             Cylinder inToolcya = new Cylinder(inTool, -50);
-                            Brep.Add(inToolcya.ToBrep(true, true));
+                            breps.Add(inToolcya.ToBrep(true, true));
 
-                            Box MotorspindleBox = new Box(new Plane(toool.Origin + toool.Normal * 266.3, toool.XAxis, toool.YAxis), new Interval(-71.250, 71.250), new Interval(-70.500, 70.500), new Interval(-160.3, 160.3));
-                            Brep.Add(MotorspindleBox.ToBrep());
+                            Box MotorspindleBox = new Box(new Plane(tiltedTool.Origin + tiltedTool.Normal * 266.3, tiltedTool.XAxis, tiltedTool.YAxis), new Interval(-71.250, 71.250), new Interval(-70.500, 70.500), new Interval(-160.3, 160.3));
+                            breps.Add(MotorspindleBox.ToBrep());
 
 
-                            Point3d motorSpindleCenterA = new Point3d(toool.Origin + toool.Normal * 190 + toool.XAxis * -121);
+                            Point3d motorSpindleCenterA = new Point3d(tiltedTool.Origin + tiltedTool.Normal * 190 + tiltedTool.XAxis * -121);
                             // 184 / 2 is integer division, giving exactly 92.
-                            Circle ASpindleCircle = new Circle(new Plane(motorSpindleCenterA, toool.XAxis), 184 / 2);
+                            Circle ASpindleCircle = new Circle(new Plane(motorSpindleCenterA, tiltedTool.XAxis), 184 / 2);
                             Cylinder ASpindleCya = new Cylinder(ASpindleCircle, -268.85);
-                            Brep.Add(ASpindleCya.ToBrep(true, true));
+                            breps.Add(ASpindleCya.ToBrep(true, true));
 
                             // From here on, offsets use tool's axes. These parts turn with A only
                             // and ignore the B tilt.
-                            Point3d motorSpindleCenterAA = new Point3d(motorSpindleCenterA + toool.XAxis * -134.42 + tool.ZAxis * 199.5);
+                            Point3d motorSpindleCenterAA = new Point3d(motorSpindleCenterA + tiltedTool.XAxis * -134.42 + tool.ZAxis * 199.5);
                             Box BSpindleBox = new Box(new Plane(motorSpindleCenterAA, tool.XAxis, tool.YAxis), new Interval(-134.425, 134.425), new Interval(-(184 / 2), (184 / 2)), new Interval(-199.5, 199.5));
-                            Brep.Add(BSpindleBox.ToBrep());
+                            breps.Add(BSpindleBox.ToBrep());
 
                             Point3d motorSpindleCenterAAA = new Point3d(motorSpindleCenterAA + tool.ZAxis * 120.5 - tool.XAxis * -215.92);
                             Circle ASpindleCircleII = new Circle(new Plane(motorSpindleCenterAAA, tool.ZAxis), (180 / 2));
                             Cylinder ASpindleCyaII = new Cylinder(ASpindleCircleII, 105);
-                            Brep.Add(ASpindleCyaII.ToBrep(true, true));
+                            breps.Add(ASpindleCyaII.ToBrep(true, true));
 
                             // Offset along tool.ZAxis, which stays vertical, so the table rises
                             // 855 above the previous center.
@@ -221,7 +220,7 @@ namespace DORLATO
                             // -250 / 2 and the other halved widths are integer divisions. All of
                             // them are even, so nothing is truncated.
                             Box tableBox = new Box(new Plane(motorSpindleTable, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-150, 150), new Interval(-250 / 2, 250 / 2), new Interval(-1500 / 2, 1500 / 2));
-                            Brep.Add(tableBox.ToBrep());
+                            breps.Add(tableBox.ToBrep());
 
                             Point3d a1 = new Point3d(motorSpindleCenterAAA - tool.ZAxis * 108.2 - Plane.WorldXY.YAxis * 300);
                             // X and Z are overwritten with fixed values. The gantry beam therefore
@@ -229,25 +228,25 @@ namespace DORLATO
                             a1.X = 700 + 50.919;
                             a1.Z = 1286.000;
                             Box A11Box = new Box(new Plane(a1, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-(3400 / 2), (3400 / 2)), new Interval(-(350 / 2), (350 / 2)), new Interval(-(600 / 2), (600 / 2)));
-                            Brep.Add(A11Box.ToBrep());
+                            breps.Add(A11Box.ToBrep());
 
                             // tool.ZAxis is vertical, so this drops 1080 and shifts 1400 in -X to
                             // the left upright.
                             Point3d a2 = new Point3d(a1 - tool.ZAxis * (1080) - Plane.WorldXY.XAxis * 1400);
                             Box A12Box = new Box(new Plane(a2, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-(600 / 2), (600 / 2)), new Interval(-(350 / 2), (350 / 2)), new Interval(-(1560 / 2), (1560 / 2)));
-                            Brep.Add(A12Box.ToBrep());
+                            breps.Add(A12Box.ToBrep());
 
                             // 2800 is twice the 1400 offset, placing the right upright
                             // symmetrically about the beam center.
                             Point3d a3 = new Point3d(a2 + Plane.WorldXY.XAxis * 2800);
                             Box A13Box = new Box(new Plane(a3, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-(600 / 2), (600 / 2)), new Interval(-(350 / 2), (350 / 2)), new Interval(-(1560 / 2), (1560 / 2)));
-                            Brep.Add(A13Box.ToBrep());
+                            breps.Add(A13Box.ToBrep());
 
                             // Drops 568 below the right upright and moves 1400 back to the center,
                             // giving the long base under the frame.
                             Point3d a4 = new Point3d(a3 - Plane.WorldXY.ZAxis * 568 - Plane.WorldXY.XAxis * 1400);
                             Box A14Box = new Box(new Plane(a4, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-(700 / 2), (700 / 2)), new Interval(-(6800 / 2), (6800 / 2)), new Interval(-(424 / 2), (424 / 2)));
-                            Brep.Add(A14Box.ToBrep());
+                            breps.Add(A14Box.ToBrep());
 
 
                         }
@@ -261,7 +260,7 @@ namespace DORLATO
 
             // Never null, so the check in SolveInstance always passes and the list, possibly
             // empty, is always output.
-            return Brep;
+            return breps;
         }
         //--------------------------------------------------------
 

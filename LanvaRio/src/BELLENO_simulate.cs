@@ -32,7 +32,7 @@ namespace LanvaRio
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             string gcode=null;
-            double pos=0.5f;
+            double pos=0.5;
             double Ltool= 150.0;
             double Rtool= 10.0;
 
@@ -65,8 +65,7 @@ namespace LanvaRio
                     // Maps pos in [0,1) onto a line number: with 200 lines, pos 0.25 gives 0.25 *
                     // 200 = 50. pos 1.0 lands one past the end and draws nothing; a negative pos
                     // keeps line 0.
-                    double line = pos * lines.Length;
-                    index = (int)line;
+                    index = (int)(pos * lines.Length);
                 }
                 
                 bool isposX = false;
@@ -132,14 +131,14 @@ namespace LanvaRio
 
                     // A line without all of X, Y and Z (a comment, an M code, a move on one axis)
                     // draws nothing at all, not even the table.
-                    if (isposX && isposY != false && isposZ)
+                    if (isposX && isposY && isposZ)
                     {
                         Point3d P0 = new Point3d(posX, posY, posZ);
 
                         if (P0.IsValid)
                         {
                             // TABLE --------------------------------------------------
-                            Point3d O0 = new Point3d(750.0f, 1250.0f, -25.0f);
+                            Point3d O0 = new Point3d(750.0, 1250.0, -25.0);
 
                             // The table is a fixed slab centred on O0, so its top face sits at Z =
                             // 0 and it spans X 0..1500 and Y 0..2500.
@@ -161,8 +160,8 @@ namespace LanvaRio
                                 // Degrees to radians. A turns about the vertical normal first,
                                 // then B tilts about the already-turned X axis; swapping the two
                                 // calls changes the final tilt.
-                                frame_raw.Rotate(0.017453292519943295 * posA, frame.ZAxis);
-                                frame.Rotate(0.017453292519943295 * posA, frame.ZAxis);
+                                frame_raw.Rotate(Math.PI / 180 * posA, frame.ZAxis);
+                                frame.Rotate(Math.PI / 180 * posA, frame.ZAxis);
                                 frame.Rotate(0.017453292519943295 * (posB * -1.0), frame.XAxis);
                             }
 
@@ -217,18 +216,18 @@ namespace LanvaRio
                             TOOL.Add(A34BASE1.ToBrep());
 
                             //A4
-                            Point3d O41 = new Point3d(O31 - frame_raw.ZAxis * 108.2 - Plane.WorldXY.YAxis * 300.0f);
+                            Point3d O41 = new Point3d(O31 - frame_raw.ZAxis * 108.2 - Plane.WorldXY.YAxis * 300.0);
                             // Fixed X and Z pin the gantry beam in place; only its Y follows the
                             // head position.
                             O41.X = 750.919;
-                            O41.Z = 1286.0f;
+                            O41.Z = 1286.0;
 
                             Box BOX4 = new Box(new Plane(O41, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-1700.000, 1700.00), new Interval(-175.00, 175.00), new Interval(-300.00, 300.00));
 
                             TOOL.Add(BOX4.ToBrep());
 
                             //A5
-                            Point3d O51 = new Point3d(O41 - frame_raw.ZAxis * 1080.0 - Plane.WorldXY.XAxis * 1400.0f);
+                            Point3d O51 = new Point3d(O41 - frame_raw.ZAxis * 1080.0 - Plane.WorldXY.XAxis * 1400.0);
 
                             Box BOX5 = new Box(new Plane(O51, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-300.000, 300.00), new Interval(-175.00, 175.00), new Interval(-780.00, 780.00));
 
@@ -242,7 +241,7 @@ namespace LanvaRio
                             TOOL.Add(BOX6.ToBrep());
 
                             //A7
-                            Point3d O71 = new Point3d(O61 - Plane.WorldXY.ZAxis * 568.0 - Plane.WorldXY.XAxis * 1400.0f);
+                            Point3d O71 = new Point3d(O61 - Plane.WorldXY.ZAxis * 568.0 - Plane.WorldXY.XAxis * 1400.0);
 
                             Box BOX7 = new Box(new Plane(O71, Plane.WorldXY.XAxis, Plane.WorldXY.YAxis), new Interval(-350.000, 350.00), new Interval(-3400.00, 3400.00), new Interval(-212.00, 212.00));
 
