@@ -114,7 +114,7 @@ namespace LanvaRio
                         }
                     }
 
-                    if (valx && valy != false && valz == true)
+                    if (valx && valy && valz)
                     {
 
                         var pt = new Point3d(X, Y, Z);
