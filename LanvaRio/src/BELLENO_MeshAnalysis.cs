@@ -36,8 +36,8 @@ namespace LanvaRio
             pManager.AddPointParameter("Face Points", "Fp", "Face center points", GH_ParamAccess.list);
             pManager.AddIntegerParameter("Face IDs", "Fi", "Face ID numbers", GH_ParamAccess.list);
 
-            ((GH_Component.GH_OutputParamManager)pManager).HideParameter(0);
-            ((GH_Component.GH_OutputParamManager)pManager).HideParameter(3);
+            pManager.HideParameter(0);
+            pManager.HideParameter(3);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)

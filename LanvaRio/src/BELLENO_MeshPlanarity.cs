@@ -32,7 +32,7 @@ namespace LanvaRio
             pManager.AddMeshParameter("Mesh faces", "M", "Mesh faces", GH_ParamAccess.list);
             pManager.AddNumberParameter("Face Planarity", "Pl", "Planarity per face", GH_ParamAccess.list);
 
-            ((GH_Component.GH_OutputParamManager)pManager).HideParameter(0);
+            pManager.HideParameter(0);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)

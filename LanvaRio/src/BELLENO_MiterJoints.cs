@@ -53,7 +53,7 @@ namespace LanvaRio
         /// to store data in output parameters.</param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            Mesh piemesh = null;
+            Mesh mesh = null;
             List<Mesh> outPms = new List<Mesh>();
             double PlateThickness = 21.0;
             double chamferBot = 25;
@@ -65,19 +65,19 @@ namespace LanvaRio
 
             bool pflat = true;
 
-            if (!DA.GetData<Mesh>(0, ref piemesh)) { return; };
+            if (!DA.GetData<Mesh>(0, ref mesh)) { return; };
             if (!DA.GetData<double>(1, ref PlateThickness)) { return; };
             if (!DA.GetData<double>(2, ref chamferBot)) { return; };
             if (!DA.GetData<double>(3, ref chamferTop)) { return; };
             if (!DA.GetData<bool>(4, ref pflat)) { return; };
 
 
-            MeshVertexList v = piemesh.Vertices;
-            MeshFaceList f = piemesh.Faces;
-            MeshVertexNormalList n = piemesh.Normals;
-            MeshTopologyEdgeList to = piemesh.TopologyEdges;
-            MeshTopologyVertexList tv = piemesh.TopologyVertices;
-            MeshFaceNormalList fn = piemesh.FaceNormals;
+            MeshVertexList v = mesh.Vertices;
+            MeshFaceList f = mesh.Faces;
+            MeshVertexNormalList n = mesh.Normals;
+            MeshTopologyEdgeList to = mesh.TopologyEdges;
+            MeshTopologyVertexList tv = mesh.TopologyVertices;
+            MeshFaceNormalList fn = mesh.FaceNormals;
             fn.ComputeFaceNormals();
             tv.SortEdges();
 
@@ -112,29 +112,29 @@ namespace LanvaRio
                     mf.isQuad = true;
                 }
                 mf.fID_a = i;
-                mf.SetBasePlane(piemesh);
+                mf.SetBasePlane(mesh);
                 mf.ProjectToPlane();
-                mf.SetEdgeIndices(piemesh);
-                mf.SetEdgeNormals(piemesh);
+                mf.SetEdgeIndices(mesh);
+                mf.SetEdgeNormals(mesh);
                 mfaces.Add(mf);
             }
 
             //make plates
-            List<Plate> pplates = new List<Plate>();
+            List<Plate> plates = new List<Plate>();
             foreach (MFaceModule mf in mfaces)
             {
 
-                Polyline[] testpls = mf.CreatePlateContours(0, (PlateThickness * -1) * 2);
+                Polyline[] plateContours = mf.CreatePlateContours(0, (PlateThickness * -1) * 2);
 
-                Line[] segs = testpls[0].GetSegments();
+                Line[] segs = plateContours[0].GetSegments();
                 foreach (Line s in segs)
                 {
                     mFaceLength.Add(s.Length);
                 }
 
 
-                Polyline outtop = PlChamfer(testpls[0], mf.isQuad, chamferBot);
-                Polyline outbot = PlChamfer(testpls[1], mf.isQuad, chamferTop);
+                Polyline outtop = PlChamfer(plateContours[0], mf.isQuad, chamferBot);
+                Polyline outbot = PlChamfer(plateContours[1], mf.isQuad, chamferTop);
 
                 Curve outtopcrv = outtop.ToNurbsCurve();
                 Curve outbotcrv = outbot.ToNurbsCurve();
@@ -142,18 +142,18 @@ namespace LanvaRio
                 contours.Add(outtopcrv);
                 contours.Add(outbotcrv);
 
-                Plate pplate = new Plate() { joinedcrvT = outtopcrv, joinedcrvB = outbotcrv, ID = mf.fID_a, Base = mf.plane };
-                outPms.Add(pplate.CreateMeshPlate());
-                pplates.Add(pplate);
+                Plate plate = new Plate() { joinedcrvT = outtopcrv, joinedcrvB = outbotcrv, ID = mf.fID_a, Base = mf.plane };
+                outPms.Add(plate.CreateMeshPlate());
+                plates.Add(plate);
             }
 
 
             mFaceLength.Sort();
-            double median = mFaceLength[Convert.ToInt32(mFaceLength.Count / 2)];
+            double median = mFaceLength[mFaceLength.Count / 2];
 
             double spacing = mFaceLength[mFaceLength.Count - 1];
 
-                foreach (Plate p in pplates)
+                foreach (Plate p in plates)
                 {
 
                     if (pflat == true)
@@ -171,22 +171,22 @@ namespace LanvaRio
                         {
                             spacingcounter++;
                         }
-                        TextEntity tetex = new TextEntity();
-                        tetex.Plane = origin;
-                        tetex.TextHeight = median / 10;
-                        tetex.Text = p.ID.ToString();
-                        Curve[] tecur = tetex.Explode();
+                        TextEntity text = new TextEntity();
+                        text.Plane = origin;
+                        text.TextHeight = median / 10;
+                        text.Text = p.ID.ToString();
+                        Curve[] txtcrvs = text.Explode();
 
-                        foreach (Curve c in tecur)
+                        foreach (Curve c in txtcrvs)
                         {
                             contours.Add(c);
                         }
 
 
-                    Plate fplate = p.Flatten(origin,new ObjectAttributes());
-                    contours.Add(fplate.joinedcrvB);
-                    contours.Add(fplate.joinedcrvT);
-                    outPms.Add(fplate.CreateMeshPlate());
+                    Plate flatPlate = p.Flatten(origin,new ObjectAttributes());
+                    contours.Add(flatPlate.joinedcrvB);
+                    contours.Add(flatPlate.joinedcrvT);
+                    outPms.Add(flatPlate.CreateMeshPlate());
 
                 }
                 }
