@@ -251,13 +251,13 @@ namespace LanvaRio
                 int[] cfaces = topoedges.GetConnectedFaces(i); //gets the faces connected to the edge
 
                 //here we get face A to get the a normal to define the rest of the planes if we only have edges defined as non-countours
-                Vector3d faceANormal = (Vector3d)facenormals[cfaces[0]];
+                Vector3d faceANormal = facenormals[cfaces[0]];
                 faceANormal.Unitize();
 
                 //for non boundary edges do this the following.
                 if (cfaces.Length != 1)
                 {
-                    Vector3d faceBNormal = (Vector3d)facenormals[cfaces[1]];
+                    Vector3d faceBNormal = facenormals[cfaces[1]];
                     Vector3d inVector = new Vector3d(0, 0, 0);
                     faceBNormal.Unitize();
                     double angleradians = Vector3d.VectorAngle(faceANormal, faceBNormal) / 2;
@@ -365,7 +365,7 @@ namespace LanvaRio
 
             //geometric and graphic representations for visualization of boolean operation as well as text rep of the plate/face on output layers
             edgel.Sort();                                                               //sort the list smallest to largest (by index)
-            double size = edgel[Convert.ToInt32(edgel.Count / 2)];
+            double size = edgel[edgel.Count / 2];
             double rowsize = edgel[edgel.Count - 1];
             foreach (PlateTools.Plate plt in PlatesList)
             {
@@ -505,17 +505,17 @@ namespace LanvaRio
 
             return outPolyLines;
         }
-        private List<Point3d> AddIntersecPt(int var, List<Line> lines, Plane plane, List<Point3d> listin)
+        private List<Point3d> AddIntersecPt(int lineIndex, List<Line> lines, Plane plane, List<Point3d> listin)
         {
             List<Point3d> outpoints = new List<Point3d>();
             // An index of 9 is the marker for "no point here": nothing is added to the list for
             // that slot.
-            if (var == 9) { }
+            if (lineIndex == 9) { }
             else
             {
                 double lparam = 0;
-                Intersection.LinePlane(lines[var], plane, out lparam);
-                Point3d pt = lines[var].PointAt(lparam);
+                Intersection.LinePlane(lines[lineIndex], plane, out lparam);
+                Point3d pt = lines[lineIndex].PointAt(lparam);
                 listin.Add(pt);
                 outpoints = listin;
             }
@@ -557,10 +557,7 @@ namespace LanvaRio
             //exemption for the first or last isoplanes needs adjustment to allow overhangs
             if (i == 0)
             {
-                int densInt;
-                int densIntb;
-                int densIntc;
-                densitylist[0] = densInt = densitylist[3] = densInt = densitylist[6] = densIntb = densitylist[5] = densIntc = 9;
+                densitylist[0] = densitylist[3] = densitylist[6] = densitylist[5] = 9;
             }
             else if (i == 1)
             {
@@ -579,10 +576,7 @@ namespace LanvaRio
             }
             else if (i == pls.Count - 1)
             {
-                int densInt;
-                int densIntb;
-                int densIntc;
-                densitylist[1] = densInt = densitylist[2] = densInt = densitylist[4] = densIntb = densitylist[7] = densIntc = 9;
+                densitylist[1] = densitylist[2] = densitylist[4] = densitylist[7] = 9;
             }
             return densitylist;
         }
@@ -767,13 +761,13 @@ namespace LanvaRio
 
                 // Each pair is recorded only once, in either order, so every corner produces a
                 // single connector.
-                bool unqe = true;
+                bool unique = true;
                 foreach (idlist finalresult in vars)
                 {
-                    if ((finalresult.a == match) & (finalresult.b == ptid.ID)) { unqe = false; }
-                    if ((finalresult.b == match) & (finalresult.a == ptid.ID)) { unqe = false; }
+                    if ((finalresult.a == match) & (finalresult.b == ptid.ID)) { unique = false; }
+                    if ((finalresult.b == match) & (finalresult.a == ptid.ID)) { unique = false; }
                 }
-                if (unqe == true) vars.Add(result0);
+                if (unique == true) vars.Add(result0);
             }
 
             foreach (idlist vars0 in vars)
