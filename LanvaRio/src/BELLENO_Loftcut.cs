@@ -27,9 +27,9 @@ namespace LanvaRio
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             //variables for default function
-            var ax6cN = new List<string>();
-            ax6cN.Add("A");
-            ax6cN.Add("B");
+            var rotaxes_def = new List<string>();
+            rotaxes_def.Add("A");
+            rotaxes_def.Add("B");
 
             var Header_def = new List<string>();
             Header_def.Add("Add your CNC header here");
@@ -43,7 +43,7 @@ namespace LanvaRio
             pManager.AddNumberParameter("XYfeed", "XYfeed", "velocity of horizontal cutting in mm/min", GH_ParamAccess.item, 5000);
             pManager.AddNumberParameter("Zfeed", "Zfeed", "velocity of vertical cutting in mm/min", GH_ParamAccess.item, 2000); //recomended = 1/2 XYfeed (Machine optimum)
             pManager.AddBooleanParameter("Notch", "Notch", "Cut notches on concave corners", GH_ParamAccess.item, true);
-            pManager.AddTextParameter("RotAxes", "RotAxes", "Rotational Axis Notations", GH_ParamAccess.list, ax6cN);
+            pManager.AddTextParameter("RotAxes", "RotAxes", "Rotational Axis Notations", GH_ParamAccess.list, rotaxes_def);
 
 
         }
@@ -81,9 +81,9 @@ namespace LanvaRio
             if (!DA.GetDataList(9, rotaxes)) { return; };
 
 
-            string macrid = loftcut0(pairs, Zret, Zsec, header, toolr, infeeds, XYfeed, Zfeed, makenotch, rotaxes);
+            string gcode = loftcut(pairs, Zret, Zsec, header, toolr, infeeds, XYfeed, Zfeed, makenotch, rotaxes);
 
-            DA.SetData(0, macrid);
+            DA.SetData(0, gcode);
 
 
         }
@@ -105,26 +105,26 @@ namespace LanvaRio
         }
 
 
-        string loftcut0(List<Curve> crvs, double Zret, double Zsec, List<string> header, double toolr, int infeed, double XYfeed, double Zfeed, bool Notch,List <string> rotaxes)
+        string loftcut(List<Curve> crvs, double Zret, double Zsec, List<string> header, double toolr, int infeed, double XYfeed, double Zfeed, bool Notch,List <string> rotaxes)
         {
             Polyline[] pls = new Polyline[crvs.Count];
             Point3d[][] pts = new Point3d[crvs.Count][];
 
             //add header to string
-            List<string> mjc = new List<string>();
+            List<string> arrstr = new List<string>();
             foreach (string h in header)
             {
-                mjc.Add(h);
+                arrstr.Add(h);
             }
 
-            mjc.Add("G0 X0 Y0 Z" + Zsec.ToString(CultureInfo.InvariantCulture) + " (startpos)");
+            arrstr.Add("G0 X0 Y0 Z" + Zsec.ToString(CultureInfo.InvariantCulture) + " (startpos)");
 
             var pairs = find_pairs(crvs);
 
             for (int i = 0; i != pairs.Count;i++)
             {
                 string orientation = pairs[i][0].ClosedCurveOrientation(Plane.WorldXY).ToString();
-                mjc.Add(" (start " + orientation + " pair no" + i.ToString() + ")");
+                arrstr.Add(" (start " + orientation + " pair no" + i.ToString() + ")");
                 pairs[i][0].TryGetPolyline(out pls[0]);
                 pairs[i][1].TryGetPolyline(out pls[1]);
 
@@ -134,7 +134,7 @@ namespace LanvaRio
                     pts[1] = pls[1].ToArray();
 
                     for (int z = infeed; z >= 1; z--) {
-                        mjc.Add(" (start infeed no" + z.ToString() + ")");
+                        arrstr.Add(" (start infeed no" + z.ToString() + ")");
                         for (int t = 0; t != pts[0].Length - 1; t++)
                         {
                             var X0 = pts[0][t];
@@ -215,7 +215,7 @@ namespace LanvaRio
                             var Xpos = ln01.PointAt(par1);
 
                             var Xangl = new Point3d();
-                            var noti = false;
+                            var notchCorner = false;
 
                             //notch guide line: parallel to the secondary edge, one tool radius off it
                             var ln100 = new Line(X00, X2n);
@@ -247,16 +247,16 @@ namespace LanvaRio
                             if (orientation == "CounterClockwise")
                             {
                                 if (turnprev.Z < 0 && turncur.Z < 0 && turnnext.Z > 0)
-                                    noti = true;
+                                    notchCorner = true;
                                 else if (turnprev.Z < 0 && turncur.Z > 0 && turnnext.Z > 0)
-                                    noti = true;
+                                    notchCorner = true;
                                 else if (turnprev.Z > 0 && turncur.Z < 0 && turnnext.Z > 0)
-                                    noti = true;
+                                    notchCorner = true;
                             }
                             else if (orientation == "Clockwise")
                             {
                                 if (turnnext.Z > 0)
-                                    noti = true;
+                                    notchCorner = true;
                             }
 
 
@@ -341,7 +341,7 @@ namespace LanvaRio
 
                                 if (r == 0 && t == 0 && z == infeed)
                                 {
-                                    mjc.Add("G0" + pt2nc(ptsDn1) + ab1 + " (first security)");
+                                    arrstr.Add("G0" + pt2nc(ptsDn1) + ab1 + " (first security)");
                                 }
 
                                 else
@@ -351,11 +351,11 @@ namespace LanvaRio
                                         //compare with last iteration to see if turntable needs to rotate more than 80 degrees
                                         if (ptsAB1[0] > ptsAB[0] + 80 || ptsAB1[0] < ptsAB[0] - 80)
                                         {
-                                            mjc.Add("( ********************** turn ************************* )");
-                                            mjc.Add("G0" + pt2nc(ptsCB1) + " ( retreat )");
-                                            mjc.Add("G0" + ab1 + " ( new ab )");
-                                            mjc.Add("G1" + pt2nc(ptsDn2) + ab1 + " F" + Zfeed.ToString(CultureInfo.InvariantCulture) + " ( return )");
-                                            mjc.Add("( ******************** end turn ********************** )");
+                                            arrstr.Add("( ********************** turn ************************* )");
+                                            arrstr.Add("G0" + pt2nc(ptsCB1) + " ( retreat )");
+                                            arrstr.Add("G0" + ab1 + " ( new ab )");
+                                            arrstr.Add("G1" + pt2nc(ptsDn2) + ab1 + " F" + Zfeed.ToString(CultureInfo.InvariantCulture) + " ( return )");
+                                            arrstr.Add("( ******************** end turn ********************** )");
                                         }
                                     }
                                 }
@@ -363,9 +363,9 @@ namespace LanvaRio
 
 
                                 if (r == 0 && t == 0)
-                                    mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + Zfeed.ToString(CultureInfo.InvariantCulture) + " (dive)");
+                                    arrstr.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + Zfeed.ToString(CultureInfo.InvariantCulture) + " (dive)");
                                 else
-                                    mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture));
+                                    arrstr.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture));
 
                                 ptsDn2 = ptsCB;
                                 ptsCB1 = ptsDn0;
@@ -373,20 +373,20 @@ namespace LanvaRio
                             }
                             if (Notch)
                             {
-                                if (noti)
+                                if (notchCorner)
                                 {
 
-                                    mjc.Add("G1" + pt2nc(Xangl) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture) + " (notch 1)");
+                                    arrstr.Add("G1" + pt2nc(Xangl) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture) + " (notch 1)");
 
                                     if (t == pts[0].Length - 2)
-                                        mjc.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture) + " (notch on extraction pt, ret to tcp)");
+                                        arrstr.Add("G1" + pt2nc(ptsCB) + ab1 + " F" + XYfeed.ToString(CultureInfo.InvariantCulture) + " (notch on extraction pt, ret to tcp)");
 
                                 }
                             }
 
                             if (t == pts[0].Length - 2 && z == 1)
                             {
-                                mjc.Add("G0" + pt2nc(ptsDn1) + " (last security)");
+                                arrstr.Add("G0" + pt2nc(ptsDn1) + " (last security)");
                             }
                         }
                     }
@@ -395,9 +395,9 @@ namespace LanvaRio
             }
 
          
-            mjc.Add("G0 X0 Y0 Z" + Zsec.ToString(CultureInfo.InvariantCulture) + " (endpos)");
+            arrstr.Add("G0 X0 Y0 Z" + Zsec.ToString(CultureInfo.InvariantCulture) + " (endpos)");
 
-            var writestr = write_check(mjc);
+            var writestr = write_check(arrstr);
             return writestr;
         }
 
@@ -419,8 +419,8 @@ namespace LanvaRio
 
             var drns = new List<double>();
 
-            var drnyA180 = -1 *( Math.Atan2(n[0], n[1]) * 57.29577951308232 );
-            var drnzB180 = -1 * (Math.Atan2(Math.Sqrt((n[0] * n[0]) + (n[1] * n[1])), n[2]) * 57.29577951308232);
+            var drnyA180 = -1 *( Math.Atan2(n[0], n[1]) * (180 / Math.PI) );
+            var drnzB180 = -1 * (Math.Atan2(Math.Sqrt((n[0] * n[0]) + (n[1] * n[1])), n[2]) * (180 / Math.PI));
 
             drnyA180 = Math.Round(drnyA180, 2);
             drnzB180 = Math.Round(drnzB180, 2);
