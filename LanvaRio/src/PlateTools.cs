@@ -76,7 +76,6 @@ namespace LanvaRio
 
             public void SetEdgeNormals(Mesh meshIN, bool brepsOUT)
             {
-                Random r = new Random();
                 // Next uses an exclusive upper bound, so each channel ranges from 0 to 254.
                 Color rc = Color.FromArgb(RandomNumber(0, 255), RandomNumber(0, 255), RandomNumber(0, 255));
                 ObjectAttributes att = new ObjectAttributes();
@@ -102,8 +101,8 @@ namespace LanvaRio
                     // value, which the validity check below rejects.
                     if (arrCFI[i].Length == 2)
                     {
-                        Vector3d n1 = (Vector3d)fNL[arrCFI[i][0]];
-                        Vector3d n2 = (Vector3d)fNL[arrCFI[i][1]];
+                        Vector3d n1 = fNL[arrCFI[i][0]];
+                        Vector3d n2 = fNL[arrCFI[i][1]];
                         // The averaged normal of the two adjacent faces, crossed with the edge
                         // direction, gives a plane through the edge that bisects the dihedral
                         // angle. Two such planes meet in a mitre line.
@@ -185,7 +184,7 @@ namespace LanvaRio
 
                     if (brepsOUT)
                     {
-                        Rhino.Geometry.Brep[] B = CreatePlateBrep(crvTop, crvBot);
+                        Brep[] B = CreatePlateBrep(crvTop, crvBot);
                         foreach (Brep b in B)
                             RhinoDoc.ActiveDoc.Objects.AddBrep(b, att);
                     }
@@ -339,7 +338,7 @@ namespace LanvaRio
                     int[] arrCFI = edL.GetConnectedFaces(arrEDI[i]);
 
                     // Every edge has at least one connected face, so index 0 always exists.
-                    Vector3d n1 = (Vector3d)fNL[arrCFI[0]];
+                    Vector3d n1 = fNL[arrCFI[0]];
                     Point3d p0 = lin.PointAt(0);
                     Point3d p1 = lin.PointAt(1);
 
@@ -354,7 +353,7 @@ namespace LanvaRio
                     // mitre.
                     if (arrCFI.Length == 2)
                     {
-                        Vector3d n2 = (Vector3d)fNL[arrCFI[1]];
+                        Vector3d n2 = fNL[arrCFI[1]];
                         n = (n1 + n2) / 2;
                         n.Unitize();
                         newNormalV = Vector3d.CrossProduct(n, edgeDir);
@@ -554,14 +553,14 @@ namespace LanvaRio
             public Plane Base;
             public Plane[] Miterplanes;
             public int[] EdgeIndices;
-            public System.Collections.Generic.List<Polyline> ContourT;
-            public System.Collections.Generic.List<Polyline> ContourB;
+            public List<Polyline> ContourT;
+            public List<Polyline> ContourB;
             public Curve joinedcrvT;
             public Curve joinedcrvB;
             public double Length;
             public bool valid;
             public string Name;
-            public System.Collections.Generic.List<System.Collections.Generic.List<Polyline>> slots;
+            public List<List<Polyline>> slots;
             public Brep[] brep;
 
             public Mesh Meshplate;
@@ -578,16 +577,16 @@ namespace LanvaRio
                 plOut.Name = Name;
                 try
                 {
-                    Rhino.Geometry.Transform TR = Rhino.Geometry.Transform.PlaneToPlane(Base, Target);
+                    Transform TR = Transform.PlaneToPlane(Base, Target);
 
-                    Rhino.Geometry.Brep BrOut = brep[0].DuplicateBrep();
+                    Brep BrOut = brep[0].DuplicateBrep();
                     BrOut.Transform(TR);
                     RhinoDoc.ActiveDoc.Objects.AddBrep(BrOut, att);
 
-                    Rhino.Geometry.Curve joincrvTout = joinedcrvT.DuplicateCurve();
+                    Curve joincrvTout = joinedcrvT.DuplicateCurve();
                     joincrvTout.Transform(TR);
 
-                    Rhino.Geometry.Curve joincrvBout = joinedcrvB.DuplicateCurve();
+                    Curve joincrvBout = joinedcrvB.DuplicateCurve();
                     joincrvBout.Transform(TR);
 
                     RhinoDoc.ActiveDoc.Objects.AddCurve(joincrvTout, att);
@@ -595,7 +594,7 @@ namespace LanvaRio
 
                     // Each slot entry is a list of outlines, so every polyline in it is placed
                     // flat.
-                    foreach (System.Collections.Generic.List<Polyline> arrPoi in slots)
+                    foreach (List<Polyline> arrPoi in slots)
                     {
                         foreach (Polyline poi in arrPoi)
                         {
@@ -623,15 +622,15 @@ namespace LanvaRio
                 plOut.Name = Name;
                 try
                 {
-                    Rhino.Geometry.Transform TR = Rhino.Geometry.Transform.PlaneToPlane(Base, Target);
+                    Transform TR = Transform.PlaneToPlane(Base, Target);
 
                     plOut.MeshplateFlat = CreateMeshPlate();
                     plOut.MeshplateFlat.Transform(TR);
 
-                    Rhino.Geometry.Curve joincrvTout = joinedcrvT.DuplicateCurve();
+                    Curve joincrvTout = joinedcrvT.DuplicateCurve();
                     joincrvTout.Transform(TR);
 
-                    Rhino.Geometry.Curve joincrvBout = joinedcrvB.DuplicateCurve();
+                    Curve joincrvBout = joinedcrvB.DuplicateCurve();
                     joincrvBout.Transform(TR);
 
                     plOut.ID = ID;
@@ -653,7 +652,7 @@ namespace LanvaRio
             {
                 try
                 {
-                    Rhino.Geometry.Transform TR = Rhino.Geometry.Transform.PlaneToPlane(Base, Target);
+                    Transform TR = Transform.PlaneToPlane(Base, Target);
 
 
                     mesh.Transform(TR);
@@ -690,8 +689,8 @@ namespace LanvaRio
                     Mesh mSides = new Mesh();
 
 
-                    var quadFaces = new System.Collections.Generic.List<MeshFace>();
-                    var quadVerts = new System.Collections.Generic.List<Point3d>();
+                    var quadFaces = new List<MeshFace>();
+                    var quadVerts = new List<Point3d>();
                     int x = 0;
                     // Pt is closed, so its last point repeats the first. Count - 1 segments cover
                     // every side, and the branch for i == Count - 1 is never reached.
@@ -728,8 +727,8 @@ namespace LanvaRio
             public Brep[] CreatePlateBrep()
             {
 
-                System.Collections.Generic.List<Brep> breps = new System.Collections.Generic.List<Brep>();
-                System.Collections.Generic.List<PolylineCurve> crvs = new System.Collections.Generic.List<PolylineCurve>();
+                List<Brep> breps = new List<Brep>();
+                List<PolylineCurve> crvs = new List<PolylineCurve>();
                 Polyline crvTop;
                 joinedcrvT.TryGetPolyline(out crvTop);
                 Polyline crvBot;
@@ -738,17 +737,17 @@ namespace LanvaRio
                 crvs.Add(new PolylineCurve(crvTop));
                 crvs.Add(new PolylineCurve(crvBot));
 
-                Rhino.Geometry.Brep[] pBreps = Rhino.Geometry.Brep.CreatePlanarBreps(crvs);
+                Brep[] pBreps = Brep.CreatePlanarBreps(crvs);
                 foreach (Brep b in pBreps) breps.Add(b);
 
                 List<Curve> crv = new List<Curve>();
                 crv.Add(new PolylineCurve(crvTop));
                 crv.Add(new PolylineCurve(crvBot));
 
-                Rhino.Geometry.Brep[] SBreps = Rhino.Geometry.Brep.CreateFromLoft(crv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+                Brep[] SBreps = Brep.CreateFromLoft(crv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
                 foreach (Brep b in SBreps) breps.Add(b);
 
-                Rhino.Geometry.Brep[] joinedbrep = Rhino.Geometry.Brep.JoinBreps(breps, 0.001);
+                Brep[] joinedbrep = Brep.JoinBreps(breps, 0.001);
 
                 return joinedbrep;
             }
@@ -764,47 +763,47 @@ namespace LanvaRio
                 Polyline crvBot;
                 joinedcrvB.TryGetPolyline(out crvBot);
 
-                System.Collections.Generic.List<Brep> breps = new System.Collections.Generic.List<Brep>();
-                System.Collections.Generic.List<PolylineCurve> crv1 = new System.Collections.Generic.List<PolylineCurve>();
+                List<Brep> breps = new List<Brep>();
+                List<PolylineCurve> crv1 = new List<PolylineCurve>();
 
                 crv1.Add(new PolylineCurve(crvTop));
                 crv1.Add(new PolylineCurve(crvBot));
 
                 try
                 {
-                    foreach (System.Collections.Generic.List<Polyline> arrPoi in slots)
+                    foreach (List<Polyline> arrPoi in slots)
                     {
                         foreach (Polyline p in arrPoi) crv1.Add(new PolylineCurve(p));
                     }
                 }
                 catch { }
 
-                Rhino.Geometry.Brep[] pBreps = Rhino.Geometry.Brep.CreatePlanarBreps(crv1);
+                Brep[] pBreps = Brep.CreatePlanarBreps(crv1);
                 foreach (Brep b in pBreps) breps.Add(b);
 
                 List<Curve> crv = new List<Curve>();
                 crv.Add(new PolylineCurve(crvTop));
                 crv.Add(new PolylineCurve(crvBot));
 
-                Rhino.Geometry.Brep[] SBreps = Rhino.Geometry.Brep.CreateFromLoft(crv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+                Brep[] SBreps = Brep.CreateFromLoft(crv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
                 foreach (Brep b in SBreps) breps.Add(b);
 
                 try
                 {
-                    foreach (System.Collections.Generic.List<Polyline> arrPoi in slots)
+                    foreach (List<Polyline> arrPoi in slots)
                     {
                         List<Curve> slotcrv = new List<Curve>();
                         slotcrv.Add(new PolylineCurve(arrPoi[0]));
                         slotcrv.Add(new PolylineCurve(arrPoi[1]));
 
-                        Rhino.Geometry.Brep[] SlotBreps = Rhino.Geometry.Brep.CreateFromLoft(slotcrv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+                        Brep[] SlotBreps = Brep.CreateFromLoft(slotcrv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
                         foreach (Brep b in SlotBreps) breps.Add(b);
                     }
                 }
                 catch { }
 
                 // This join uses 0.1, which is looser than the 0.001 used without slots.
-                this.brep = Rhino.Geometry.Brep.JoinBreps(breps, 0.1);
+                this.brep = Brep.JoinBreps(breps, 0.1);
             }
         }
 
@@ -1209,9 +1208,9 @@ namespace LanvaRio
         /// <summary>
         /// Returns the outline of every face module as a closed polyline curve.
         /// </summary>
-        public static System.Collections.Generic.List<PolylineCurve> MeshTest(Mesh meshIN, int Vdiv, bool brepsOUT)
+        public static List<PolylineCurve> MeshTest(Mesh meshIN, int Vdiv, bool brepsOUT)
         {
-            System.Collections.Generic.List<PolylineCurve> polycrvlistOut = new System.Collections.Generic.List<PolylineCurve>();
+            List<PolylineCurve> polycrvlistOut = new List<PolylineCurve>();
             int mod = 0;
 
             // An even Vdiv returns an empty list, because the row counting below assumes an odd
@@ -1220,7 +1219,7 @@ namespace LanvaRio
             MeshVertexList vL = meshIN.Vertices;
             MeshFaceList fL = meshIN.Faces;
 
-            System.Collections.Generic.List<MFaceModule> mFaceModule = new System.Collections.Generic.List<MFaceModule>();
+            List<MFaceModule> mFaceModule = new List<MFaceModule>();
 
             int h = 0; int v = Vdiv;
 
@@ -1287,16 +1286,16 @@ namespace LanvaRio
 
         }
 
-        public static System.Collections.Generic.List<PolylineCurve> HalfShiftedHexagons(Mesh meshIN, int Vdiv, bool brepsOUT)
+        public static List<PolylineCurve> HalfShiftedHexagons(Mesh meshIN, int Vdiv, bool brepsOUT)
         {
             int mod = 0;
-            System.Collections.Generic.List<PolylineCurve> polycrvlistOut = new System.Collections.Generic.List<PolylineCurve>();
+            List<PolylineCurve> polycrvlistOut = new List<PolylineCurve>();
             // An even Vdiv returns an empty list, because the row counting assumes an odd Vdiv.
             if (Vdiv % 2 == 0) return polycrvlistOut;
             MeshVertexList vL = meshIN.Vertices;
             MeshFaceList fL = meshIN.Faces;
 
-            System.Collections.Generic.List<HexModule> mFaceModule = new System.Collections.Generic.List<HexModule>();
+            List<HexModule> hexModules = new List<HexModule>();
 
             int h = 0; int v = Vdiv;
 
@@ -1341,13 +1340,13 @@ namespace LanvaRio
                         hexModule.SetEdgeIndices(meshIN);
                         hexModule.SetEdgeNormals(meshIN, brepsOUT);
 
-                        mFaceModule.Add(hexModule);
+                        hexModules.Add(hexModule);
                     }
                     h++;
                 }
             }
 
-            foreach (HexModule hexModule in mFaceModule)
+            foreach (HexModule hexModule in hexModules)
             {
                 Polyline topCrv = new Polyline();
                 topCrv.Add(hexModule.A);
@@ -1368,9 +1367,9 @@ namespace LanvaRio
         /// One plate per mesh face. The base plane's X axis follows the longest edge, and its
         /// origin is the face centre moved t/2 against the face normal.
         /// </summary>
-        public static System.Collections.Generic.List<Plate> InitPlatesFromFaces(MeshFaceList _mFs, MeshFaceNormalList _mFNs, double t)
+        public static List<Plate> InitPlatesFromFaces(MeshFaceList _mFs, MeshFaceNormalList _mFNs, double t)
         {
-            System.Collections.Generic.List<Plate> PlateList = new System.Collections.Generic.List<Plate>();
+            List<Plate> PlateList = new List<Plate>();
 
             for (int i = 0; i < _mFs.Count; i++)
             {
@@ -1430,8 +1429,8 @@ namespace LanvaRio
                 PlateList.Add(new Plate()
                 {
                     ID = i,
-                    ContourB = new System.Collections.Generic.List<Polyline>(),
-                    ContourT = new System.Collections.Generic.List<Polyline>(),
+                    ContourB = new List<Polyline>(),
+                    ContourT = new List<Polyline>(),
                     Base = pl_tmp,
                     valid = valid,
 
@@ -1450,23 +1449,23 @@ namespace LanvaRio
         /// </summary>
         public static Brep[] CreatePlateBrep(Polyline PolyTop, Polyline PolyBot)
         {
-            System.Collections.Generic.List<Brep> breps = new System.Collections.Generic.List<Brep>();
-            System.Collections.Generic.List<PolylineCurve> crvs = new System.Collections.Generic.List<PolylineCurve>();
+            List<Brep> breps = new List<Brep>();
+            List<PolylineCurve> crvs = new List<PolylineCurve>();
 
             crvs.Add(new PolylineCurve(PolyTop));
             crvs.Add(new PolylineCurve(PolyBot));
 
-            Rhino.Geometry.Brep[] pBreps = Rhino.Geometry.Brep.CreatePlanarBreps(crvs);
+            Brep[] pBreps = Brep.CreatePlanarBreps(crvs);
             foreach (Brep b in pBreps) breps.Add(b);
 
             List<Curve> crv = new List<Curve>();
             crv.Add(new PolylineCurve(PolyTop));
             crv.Add(new PolylineCurve(PolyBot));
 
-            Rhino.Geometry.Brep[] SBreps = Rhino.Geometry.Brep.CreateFromLoft(crv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+            Brep[] SBreps = Brep.CreateFromLoft(crv, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
             foreach (Brep b in SBreps) breps.Add(b);
 
-            Rhino.Geometry.Brep[] joinedbrep = Rhino.Geometry.Brep.JoinBreps(breps, 0.001);
+            Brep[] joinedbrep = Brep.JoinBreps(breps, 0.001);
 
             return joinedbrep;
         }
@@ -1476,7 +1475,7 @@ namespace LanvaRio
         /// step between plane origins until it meets the next plane, and consecutive profiles are
         /// joined by quads.
         /// </summary>
-        public static Mesh mkmesh(System.Collections.Generic.List<Point3d> pvrts, System.Collections.Generic.List<Rhino.Geometry.Plane> planes)
+        public static Mesh mkmesh(List<Point3d> pvrts, List<Plane> planes)
         {
             Mesh mOut = new Mesh();
 
@@ -1538,7 +1537,7 @@ namespace LanvaRio
         /// Copies the profile pvrts once for each step between consecutive pvrts2 points, so each
         /// copy is shifted by that step. Consecutive copies are joined by quads.
         /// </summary>
-        public static Mesh tlmesh(System.Collections.Generic.List<Point3d> pvrts, System.Collections.Generic.List<Point3d> pvrts2)
+        public static Mesh tlmesh(List<Point3d> pvrts, List<Point3d> pvrts2)
         {
             Mesh mOut = new Mesh();
              List<MeshFace> faces = new List<MeshFace>();
@@ -1588,9 +1587,9 @@ namespace LanvaRio
             mOut.Weld(3.14159);
             return mOut;
         }
-        public static  System.Collections.Generic.List<Plane> reflx_plns(System.Collections.Generic.List<Point3d> vs)
+        public static  List<Plane> reflx_plns(List<Point3d> vs)
         {
-            System.Collections.Generic.List<Plane> plns = new System.Collections.Generic.List<Plane>();
+            List<Plane> plns = new List<Plane>();
             Vector3d xx;
             Vector3d xy;
             Vector3d xz = new Vector3d();
@@ -1660,11 +1659,11 @@ namespace LanvaRio
             Mesh meshOut = new Mesh();
 
             // Poly1 supplies the fold planes and poly2 is the profile swept through them.
-            System.Collections.Generic.List<Plane> plns = reflx_plns(new System.Collections.Generic.List<Point3d>(poly1.ToArray()));
+            List<Plane> plns = reflx_plns(new List<Point3d>(poly1.ToArray()));
 
-            System.Collections.Generic.List<Point3d> _mpplpts = new System.Collections.Generic.List<Point3d>(poly2.ToArray());
+            List<Point3d> profilePts = new List<Point3d>(poly2.ToArray());
 
-            meshOut = mkmesh(_mpplpts, plns);
+            meshOut = mkmesh(profilePts, plns);
 
             return meshOut;
         }
@@ -1672,9 +1671,9 @@ namespace LanvaRio
         {
             Mesh meshOut = new Mesh();
 
-            System.Collections.Generic.List<Point3d> _mpplpts = new System.Collections.Generic.List<Point3d>(poly2.ToArray());
-            System.Collections.Generic.List<Point3d> _mplpts = new System.Collections.Generic.List<Point3d>(poly1.ToArray());
-            meshOut = tlmesh(_mplpts, _mpplpts);
+            List<Point3d> profilePts = new List<Point3d>(poly2.ToArray());
+            List<Point3d> crossSectionPts = new List<Point3d>(poly1.ToArray());
+            meshOut = tlmesh(crossSectionPts, profilePts);
 
             return meshOut;
         }
