@@ -125,7 +125,7 @@ namespace LanvaRio
                 {
                     int _fid = (int)_myvertices[i];
                     _pts.Add(_vertices[_fid]);
-                    _avgpt += (Point3d)_vertices[_fid];
+                    _avgpt += _vertices[_fid];
                 }
                 _avgpt /= _myvertices.Length;
 
@@ -157,7 +157,7 @@ namespace LanvaRio
                 uint _myval = _fid[0];
                 int _facengonid = _ngons.NgonIndexFromFaceIndex(Convert.ToInt32(_myval));
 
-                List<int> _neightIDS = GetNgonNeighborIDs(meshIN, nn);
+                List<int> _neighborIDs = GetNgonNeighborIDs(meshIN, nn);
                 // Cells on the open border get no outline, since their neighbour ring would not
                 // close.
                 if (nGonHasNeighbors(meshIN, nn))
@@ -165,24 +165,24 @@ namespace LanvaRio
                     try
                     {
                         List<Point3d> ptt = new List<Point3d>();
-                        for (int i = 0; i < _neightIDS.Count; i++)
+                        for (int i = 0; i < _neighborIDs.Count; i++)
                         {
                             Point3d _plnip = new Point3d();
                             // Consecutive neighbour IDs follow the boundary edge order, so each
                             // corner lies where this cell meets two adjacent neighbours.
-                            if (i == _neightIDS.Count - 1)
+                            if (i == _neighborIDs.Count - 1)
                             {
-                                Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(_ngonPlanes[_facengonid], _ngonPlanes[_neightIDS[i]], _ngonPlanes[_neightIDS[0]], out _plnip);
+                                Intersection.PlanePlanePlane(_ngonPlanes[_facengonid], _ngonPlanes[_neighborIDs[i]], _ngonPlanes[_neighborIDs[0]], out _plnip);
                             }
                             else
                             {
-                                Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(_ngonPlanes[_facengonid], _ngonPlanes[_neightIDS[i]], _ngonPlanes[_neightIDS[i + 1]], out _plnip);
+                                Intersection.PlanePlanePlane(_ngonPlanes[_facengonid], _ngonPlanes[_neighborIDs[i]], _ngonPlanes[_neighborIDs[i + 1]], out _plnip);
                             }
                             ptt.Add(_plnip);
                         }
 
                         ptt.Add(ptt[0]);
-                        var line = new Rhino.Geometry.PolylineCurve(new Rhino.Geometry.Polyline(ptt));
+                        var line = new PolylineCurve(new Polyline(ptt));
                         _outPolylines.Add(line);
                     }
                     catch
@@ -263,7 +263,7 @@ namespace LanvaRio
                     }
 
                     orderedCNGPoints.Add(orderedCNGPoints[0]);
-                    var line = new Rhino.Geometry.PolylineCurve(new Rhino.Geometry.Polyline(orderedCNGPoints));
+                    var line = new PolylineCurve(new Polyline(orderedCNGPoints));
                     // Outlines that are invalid, such as those from degenerate fits, are dropped,
                     // so the output can have fewer entries than there are vertices.
                     if (line.IsValid)
@@ -335,11 +335,11 @@ namespace LanvaRio
             MeshTopologyVertexList topvertices = meshIN.TopologyVertices;
             topvertices.SortEdges();
 
-            uint[] _thisngonrfaces = mNg.FaceIndexList();
+            uint[] _thisngonfaces = mNg.FaceIndexList();
 
             //reference ids
             List<int> _myngonfaceIDs = new List<int>();
-            foreach (uint _f in _thisngonrfaces)
+            foreach (uint _f in _thisngonfaces)
                 _myngonfaceIDs.Add((int)_f);
             //reference ids
 
@@ -412,7 +412,7 @@ namespace LanvaRio
         /// Builds an n-gon mesh from closed polylines: each cell is fanned, welded, then grouped
         /// back into an n-gon by matching vertices.
         /// </summary>
-        public static Mesh NGMeshFromPolylineCells(List<Rhino.Geometry.Polyline> tpolys, bool UnifyNormals)
+        public static Mesh NGMeshFromPolylineCells(List<Polyline> tpolys, bool UnifyNormals)
         {
             var mesh = new Mesh();
 
@@ -466,14 +466,14 @@ namespace LanvaRio
             mesh.Weld(3.14159);
 
 
-            List<MeshNgon> ngoonList = new List<MeshNgon>();
+            List<MeshNgon> ngonList = new List<MeshNgon>();
 
             var _MVL = mesh.Vertices;
             var _VP3dArray = _MVL.ToPoint3dArray();
             for (int i = 0; i < tpolys.Count; i++)
             {
                 if (_NGonIDs[i].Count == 0) continue; // no faces: the polyline was left out
-                List<int> _vrrts = new List<int>();
+                List<int> _ngonVertices = new List<int>();
                 // Count-1 skips the closing point, which repeats the first corner.
                 for (int j = 0; j < tpolys[i].Count -1; j++)
                 {
@@ -494,7 +494,7 @@ namespace LanvaRio
                             _ogID = k;
                         }
                     }
-                    _vrrts.Add(_ogID);
+                    _ngonVertices.Add(_ogID);
                 }
 
                 try
@@ -502,7 +502,7 @@ namespace LanvaRio
 
                     // A failing n-gon is only logged and left out, so n-gons need not match input
                     // polylines one to one.
-                    ngoonList.Add(MeshNgon.Create(_vrrts, _NGonIDs[i]));
+                    ngonList.Add(MeshNgon.Create(_ngonVertices, _NGonIDs[i]));
                 }
                 catch
                 {
@@ -510,7 +510,7 @@ namespace LanvaRio
                 }
             }
 
-            mesh.Ngons.AddNgons(ngoonList);
+            mesh.Ngons.AddNgons(ngonList);
 
             return mesh;
         }
@@ -562,14 +562,10 @@ namespace LanvaRio
             List<PlateTools.Plate> Plates = new List<PlateTools.Plate>();
 
             var _ngonEnumerableAndFaces = meshIN.GetNgonAndFacesEnumerable();
-            var ssa = _ngonEnumerableAndFaces.GetEnumerator();
-
             int _brctr = 0;
 
-            while (ssa.MoveNext())
+            foreach (var _ngonFace in _ngonEnumerableAndFaces)
             {
-                var _ngonFace = ssa.Current;
-
                 uint[] _fid = _ngonFace.FaceIndexList();
                 uint _myval = _fid[0];
                 int _facengonid = ngons.NgonIndexFromFaceIndex((int)_myval);
@@ -602,11 +598,11 @@ namespace LanvaRio
 
                     //Extraction Planes from edges
                     _plines.Add(vertices[_fid2]);
-                    _averagePt += (Point3d)vertices[_fid2];
-                    Vector3d _vec3 = (Vector3d)_faceNormals[FidsE[0]];
+                    _averagePt += vertices[_fid2];
+                    Vector3d _vec3 = _faceNormals[FidsE[0]];
                     var _edLine = edges.EdgeLine(edgeCID);
-                    Point3d _Ed0pt = (Point3d)vertices[_fid2];
-                    Point3d _Ed1pt = (Point3d)vertices[_tid];
+                    Point3d _Ed0pt = vertices[_fid2];
+                    Point3d _Ed1pt = vertices[_tid];
 
                     Point3d _midPt = _edLine.PointAt(0.5);
                     Vector3d _vec3b = _Ed1pt - _Ed0pt;
@@ -617,7 +613,7 @@ namespace LanvaRio
                     // bisects the two cells and neighbouring beams meet in a shared plane.
                     if (FidsE.Length == 2)
                     {
-                        Vector3d _vec3Alt = (Vector3d)_faceNormals[FidsE[1]];
+                        Vector3d _vec3Alt = _faceNormals[FidsE[1]];
                         var _vecSummed = (_vec3 + _vec3Alt) / 2;
                         _vecSummed.Unitize();
                         _outVec = Vector3d.CrossProduct(_vecSummed, _vec3b);
@@ -643,7 +639,7 @@ namespace LanvaRio
                 Plane.FitPlaneToPoints(_plines, out Pln);
                 Plane.FitPlaneToPoints(_plines, out PlnAlt);
 
-               Vector3d _nml = (Vector3d)_faceNormals[(int)_myval];
+               Vector3d _nml = _faceNormals[(int)_myval];
 
               Point3d _plu0 = _averagePt + _nml;
               Point3d _plu1 = _averagePt + Pln.Normal;
