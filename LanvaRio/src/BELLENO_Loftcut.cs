@@ -205,10 +205,10 @@ namespace LanvaRio
                             var ln01 = new Line(X0 + v00 * -1, X00 + v00 * -1);
 
                             double par0 = 0;
-                            Rhino.Geometry.Intersect.Intersection.LinePlane(ln01, pl0, out par0);
+                            Intersection.LinePlane(ln01, pl0, out par0);
                             double par1 = 0;
 
-                            Rhino.Geometry.Intersect.Intersection.LinePlane(ln01, pl1, out par1);
+                            Intersection.LinePlane(ln01, pl1, out par1);
 
                             var Xlast = ln01.PointAt(par0);
 
@@ -274,7 +274,7 @@ namespace LanvaRio
                                 if (z == 1)
                                 {
                                     double npar = 0;
-                                    Rhino.Geometry.Intersect.Intersection.LinePlane(notch_line, Plane.WorldXY, out npar);
+                                    Intersection.LinePlane(notch_line, Plane.WorldXY, out npar);
                                     var Xbase = notch_line.PointAt(npar);
                                     double notchdepth = 3.5;
                                     var nback = X00 - X2n;
@@ -285,7 +285,7 @@ namespace LanvaRio
                                 {
                                     double npar = 0;
                                     var nplane = new Plane(new Point3d(0, 0, Xdd.Z), new Vector3d(0, 0, 1));
-                                    Rhino.Geometry.Intersect.Intersection.LinePlane(notch_line, nplane, out npar);
+                                    Intersection.LinePlane(notch_line, nplane, out npar);
                                     Xangl = notch_line.PointAt(npar);
                                 }
                             }
@@ -407,7 +407,7 @@ namespace LanvaRio
             var ln = new Line(p, p + n);
             var pln = new Plane(new Point3d(0, 0, Zval), Plane.WorldXY.Normal);
             double par0 = 0;
-            Rhino.Geometry.Intersect.Intersection.LinePlane(ln, pln, out par0);
+            Intersection.LinePlane(ln, pln, out par0);
             var pdr0 = ln.PointAt(par0);
 
             return pdr0;

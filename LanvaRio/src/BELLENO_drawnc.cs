@@ -143,7 +143,7 @@ namespace LanvaRio
                 return pl;
             else
             {
-                Rhino.RhinoApp.WriteLine("failed making valid toolpath polyline");
+                RhinoApp.WriteLine("failed making valid toolpath polyline");
                 return pl;
             }
             
